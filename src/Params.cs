@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+
+//Game parameters
+class Params
+{
+    internal static Dictionary<string, int> Values = null;
+}
