@@ -237,7 +237,7 @@ namespace Swarm
             // so the full tag scale is 2.7 × 0.667 ≈ 1.8.
             Vector2 ratios = new Vector2(viewport.Width / 1920.0f, viewport.Height / 1080.0f);
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             spriteBatch.Draw(backgroundTexture, fullscreen, new Color(transitionalAlpha, transitionalAlpha, transitionalAlpha));
 
@@ -252,7 +252,7 @@ namespace Swarm
             Vector2 messagePosition = new Vector2(viewport.Width / 2, viewport.Height * 0.95f / 2);
 
             // Additive blending adds the tag's colour to the picture beneath it.
-            spriteBatch.Begin(SpriteBlendMode.Additive);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive);
 
             spriteBatch.DrawString(messageFont,
                                             gamerTag,

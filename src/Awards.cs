@@ -4,6 +4,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
+using SwarmData;
 using SwarmData.Screen;
 using SwarmData.Input;
 #endregion
@@ -111,7 +112,7 @@ namespace Swarm
             float scaleY = (float)viewport.Height / 1080.0f;
             this.scale = new Vector2(scaleX, scaleY);
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             spriteBatch.Draw(backgroundTexture, fullscreen, new Color(fade, fade, fade));
 

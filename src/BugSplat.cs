@@ -10,8 +10,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SwarmData;
-using SwarmData.Manager;
-using SwarmData.Screens;
 using SwarmData.Helper;
 
 namespace Swarm
@@ -131,7 +129,7 @@ namespace Swarm
 			Viewport viewport = FrameworkCore.ScreenManager.GraphicsDevice.Viewport;
 			Rectangle titleSafeArea = new Rectangle (0, 0, viewport.Width, viewport.Height);
 			
-            spriteBatch.Begin (SpriteBlendMode.Additive);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Additive);
 			
 			Boolean did = false;
 			

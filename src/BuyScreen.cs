@@ -131,7 +131,7 @@ namespace Swarm
             Rectangle fullscreen = new Rectangle(0, 0, viewport.Width, viewport.Height);
 
             byte fade = TransitionAlpha;
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             spriteBatch.Draw(backgroundTexture, fullscreen, new Color(fade, fade, fade));
 
             spriteBatch.End();

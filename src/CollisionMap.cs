@@ -3,8 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using Microsoft.Xna.Framework;
 using SwarmData;
-using SwarmData.Collision;
-using SwarmData.FrameworkCore;
+using CollideRay = SwarmData.Collision.CollideRay;
+using CollisionLayer = SwarmData.Collision.CollisionLayer;
+using CollisionResult = SwarmData.Collision.CollisionResult;
+using ResultType = SwarmData.Collision.ResultType;
+using static SwarmData.FrameworkCore;
 namespace Swarm
 {
       class CollisionMap

@@ -4,13 +4,9 @@
  */
 using System.Collections.Generic;
 using SwarmData.GameObject;
-using SwarmData.GameObject.Content;
 using SwarmData.Text;
 using Microsoft.Xna.Framework;
-using SwarmData.Scene3D;
 using Microsoft.Xna.Framework.Graphics;
-using SwarmData.Core3D;
-using SwarmData.Audio;
 using SwarmData;
 using SwarmData.Input;
 using Microsoft.Xna.Framework.Input;

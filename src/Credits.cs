@@ -75,7 +75,7 @@ namespace Swarm
             // ignores the texture's own alpha.
             byte fade = TransitionAlpha;
 
-            spriteBatch.Begin(SpriteBlendMode.None);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque);
 
             spriteBatch.Draw(backgroundTexture, fullscreen, new Color(fade, fade, fade));
 

@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Graphics;
 using SwarmData;
 using SwarmData.Helper;
 using SwarmData.Render;
-using Particle3DSample;
 
 namespace Swarm
 {
@@ -58,7 +57,7 @@ namespace Swarm
         public void Initialize()
         {
 
-            vertexDeclaration = new VertexDeclaration(FrameworkCore.RenderContext.renderTracer.Device, VertexPositionNormalTexture.VertexElements);
+            vertexDeclaration = VertexPositionNormalTexture.VertexDeclaration;
 
             // Level 1 content
             effect = FrameworkCore.ContentManager.Load<Effect>("effects/decals");
@@ -783,17 +782,9 @@ namespace Swarm
             {
                 return;
             }
-            renderTracer.Device.RenderState.AlphaBlendEnable = true;
-            renderTracer.Device.RenderState.AlphaBlendOperation = BlendFunction.Add;
-            renderTracer.Device.RenderState.SourceBlend = Blend.SourceAlpha;
-            renderTracer.Device.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
+            renderTracer.Device.BlendState = BlendState.NonPremultiplied;
 
-            renderTracer.Device.RenderState.AlphaTestEnable = true;
-            renderTracer.Device.RenderState.AlphaFunction = CompareFunction.Greater;
-            renderTracer.Device.RenderState.ReferenceAlpha = 0;
-
-            renderTracer.Device.RenderState.DepthBufferEnable = true;
-            renderTracer.Device.RenderState.DepthBufferWriteEnable = false;
+            renderTracer.Device.DepthStencilState = DepthStencilState.DepthRead;
 
             // Parameters
             effect.Parameters["World"].SetValue(Matrix.Identity);
@@ -801,14 +792,13 @@ namespace Swarm
             effect.Parameters["Projection"].SetValue(renderTracer.Projection);
 
             effect.CurrentTechnique = effect.Techniques["Bump"];
-            effect.Begin();
 
             effect.Parameters["Texture"].SetValue(textureBulletHole);
             effect.Parameters["N_Texture"].SetValue(textureBulletHoleNormal);
 
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
 
                 for (int i = 0; i < decalsBulletHole.Count; i++)
                 {
@@ -818,11 +808,8 @@ namespace Swarm
                         decalsBulletHole[i].Vertices[j].Position = decalsBulletHole[i].VerticesPos[j] + normal;
                     }
 
-                    renderTracer.Device.VertexDeclaration = vertexDeclaration;
                     renderTracer.Device.DrawUserPrimitives(PrimitiveType.TriangleList, decalsBulletHole[i].Vertices, 0, 2);
                 }
-
-                pass.End();
             }
 
             effect.Parameters["Texture"].SetValue(textureDamage);
@@ -830,7 +817,7 @@ namespace Swarm
 
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
 
                 for (int i = 0; i < decalsDamage.Count; i++)
                 {
@@ -841,11 +828,8 @@ namespace Swarm
                         decalsDamage[i].Vertices[j].Position = decalsDamage[i].VerticesPos[j] + normal;
                     }
 
-                    renderTracer.Device.VertexDeclaration = vertexDeclaration;
                     renderTracer.Device.DrawUserPrimitives(PrimitiveType.TriangleList, decalsDamage[i].Vertices, 0, 2);
                 }
-
-                pass.End();
             }
 
             if (currentLevel < 16)
@@ -860,7 +844,7 @@ namespace Swarm
 
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
 
                 for (int i = 0; i < decalsPool.Count; i++)
                 {
@@ -872,10 +856,8 @@ namespace Swarm
                         decalsPool[i].Vertices[j].Position = decalsPool[i].VerticesPos[j] + normal;
                     }
 
-                    renderTracer.Device.VertexDeclaration = vertexDeclaration;
                     renderTracer.Device.DrawUserPrimitives(PrimitiveType.TriangleList, decalsPool[i].Vertices, 0, 2);
                 }
-                pass.End();
             }
 
             if (currentLevel < 16)
@@ -890,13 +872,12 @@ namespace Swarm
 
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
 
                 for (int i = 0; i < decalsBugSplat.Count; i++)
                 {
                     for (int j = 0; j < decalsBugSplat[i].NumberOfDrips; j++)
                     {                        
-                        renderTracer.Device.VertexDeclaration = vertexDeclaration;
                         
                         if (j == 0)
                         {
@@ -924,8 +905,6 @@ namespace Swarm
                         }
                     }
                 }
-
-                pass.End();
             }
 
             if (currentLevel < 16)
@@ -941,13 +920,12 @@ namespace Swarm
 
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
 
                 for (int i = 0; i < decalsBugSplat.Count; i++)
                 {
                     for (int j = 0; j < decalsBugSplat[i].NumberOfDrips; j++)
                     {
-                        renderTracer.Device.VertexDeclaration = vertexDeclaration;
 
                         if (j == 0)
                         {
@@ -975,7 +953,6 @@ namespace Swarm
                         }
                     }
                 }
-                pass.End();
             }
 
             if (currentLevel < 16)
@@ -990,7 +967,7 @@ namespace Swarm
 
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
 
                 for (int i = 0; i < decalsBugSplat.Count; i++)
                 {
@@ -1000,18 +977,12 @@ namespace Swarm
                         decalsBugSplat[i].Vertices[j].Position = decalsBugSplat[i].VerticesPos[j] + normal;
                     }
 
-                    renderTracer.Device.VertexDeclaration = vertexDeclaration;
                     renderTracer.Device.DrawUserPrimitives(PrimitiveType.TriangleList, decalsBugSplat[i].Vertices, 0, 2);
                 }
-
-                pass.End();
             }
 
-            effect.End();
-
-            renderTracer.Device.RenderState.PointSpriteEnable = false;
-            renderTracer.Device.RenderState.DepthBufferWriteEnable = true;
-            renderTracer.Device.RenderState.AlphaBlendEnable = false;
+            renderTracer.Device.DepthStencilState = DepthStencilState.Default;
+            renderTracer.Device.BlendState = BlendState.Opaque;
 
         }
     }

@@ -12,7 +12,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SwarmData;
 using SwarmData.Render;
-using SwarmData.Entities;
 
 namespace Swarm
 {
@@ -138,11 +137,10 @@ namespace Swarm
             }
             // Culling is off so fragment faces show from both sides; only the cull mode is set
             // back afterwards, and the other render-state changes stay in place for later drawing.
-            RenderState renderState = renderTracer.Device.RenderState;
-            renderState.CullMode = CullMode.None;
-            renderState.AlphaBlendEnable = false;
-            renderState.DepthBufferEnable = true;
-            renderState.AlphaTestEnable = false;
+            GraphicsDevice renderState = renderTracer.Device;
+            renderState.RasterizerState = RasterizerState.CullNone;
+            renderState.BlendState = BlendState.Opaque;
+            renderState.DepthStencilState = DepthStencilState.Default;
             for(int a=0; a < entities.Count; a++)
             {
                 SwarmEntity ent = entities[a];
@@ -155,13 +153,11 @@ namespace Swarm
                     {
                         SetupEffect(mesh, meshPart, times[a], ref ent, renderTracer);
                     }
-                    // SaveStateMode.None means the device state is not saved and restored around
-                    // this draw.
-                    mesh.Draw(SaveStateMode.None);
+                    mesh.Draw();
                 }
             }
 
-            renderState.CullMode = CullMode.CullCounterClockwiseFace;
+            renderState.RasterizerState = RasterizerState.CullCounterClockwise;
         }
 
         /// <summary>

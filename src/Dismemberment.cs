@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SwarmData.Helper;
-using SwarmData.Render_Classes;
 using SwarmData.Render;
 using SwarmData;
 

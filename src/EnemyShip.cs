@@ -12,9 +12,7 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SwarmData;
-using SwarmData.Help;
 using SwarmData.Render;
-using SwarmData.Sound;
 using SwarmData.Helper;
 using Microsoft.Xna.Framework.Audio;
 #endregion
@@ -24,6 +22,11 @@ namespace Swarm
 	public class EnemyShip : GameSceneNode
 	{
 		const float MinimumAltitude = 350;
+		/// <summary>
+		/// The beam blends source alpha onto the blend factor times the destination.
+		/// </summary>
+		static readonly BlendState beamBlend = new BlendState { ColorSourceBlend = Blend.SourceAlpha,
+			AlphaSourceBlend = Blend.SourceAlpha, ColorDestinationBlend = Blend.BlendFactor, AlphaDestinationBlend = Blend.BlendFactor };
 		const float RotationRate = 1.5f;
 		/// <summary>
 		/// With a mass of 1 the acceleration equals the thrust.
@@ -189,19 +192,10 @@ namespace Swarm
 			/************************************************************************/
 			//Energy Beam
 			/************************************************************************/
-			renderTracer.Device.RenderState.AlphaBlendEnable = true;
-			// With reference 0 and AlphaFunction NotEqual, the alpha test rejects pixels whose
-			// alpha is exactly zero.
-			renderTracer.Device.RenderState.ReferenceAlpha = 0;
-			renderTracer.Device.RenderState.DepthBufferEnable = true;
-			renderTracer.Device.RenderState.DepthBufferWriteEnable = true;
-			renderTracer.Device.RenderState.DepthBufferFunction = CompareFunction.LessEqual;
-			renderTracer.Device.RenderState.SourceBlend = Blend.SourceAlpha;
-			renderTracer.Device.RenderState.DestinationBlend = Blend.BlendFactor;
-			renderTracer.Device.RenderState.BlendFunction = BlendFunction.Add;
-			renderTracer.Device.RenderState.AlphaFunction = CompareFunction.NotEqual;
+			renderTracer.Device.BlendState = beamBlend;
+			renderTracer.Device.DepthStencilState = DepthStencilState.Default;
 			// Culling is off so both the inner and outer faces of the beam are drawn.
-			renderTracer.Device.RenderState.CullMode = CullMode.None;
+			renderTracer.Device.RasterizerState = RasterizerState.CullNone;
 
 			energyBeam1.CopyAbsoluteBoneTransformsTo(transforms);
 			foreach (ModelMesh mesh in energyBeam1.Meshes)
@@ -221,16 +215,9 @@ namespace Swarm
 
 			// Returns the device to opaque drawing with back-face culling so later draws are not
 			// blended.
-			renderTracer.Device.RenderState.AlphaBlendEnable = false;
-			renderTracer.Device.RenderState.ReferenceAlpha = 0;
-			renderTracer.Device.RenderState.DepthBufferEnable = true;
-			renderTracer.Device.RenderState.DepthBufferWriteEnable = true;
-			renderTracer.Device.RenderState.DepthBufferFunction = CompareFunction.LessEqual;
-			renderTracer.Device.RenderState.SourceBlend = Blend.One;
-			renderTracer.Device.RenderState.DestinationBlend = Blend.Zero;
-			renderTracer.Device.RenderState.BlendFunction = BlendFunction.Add;
-			renderTracer.Device.RenderState.AlphaFunction = CompareFunction.Always;
-			renderTracer.Device.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
+			renderTracer.Device.BlendState = BlendState.Opaque;
+			renderTracer.Device.DepthStencilState = DepthStencilState.Default;
+			renderTracer.Device.RasterizerState = RasterizerState.CullCounterClockwise;
 		}
 
 		/// <summary>

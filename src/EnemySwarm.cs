@@ -11,7 +11,6 @@ using SwarmData.Camera;
 using SwarmData.Input;
 using SwarmData.Collision;
 using SwarmData.Helper;
-using SwarmData.Managers;
 
 namespace Swarm
 {
@@ -221,7 +220,7 @@ namespace Swarm
         {
             GraphicsDevice device = SwarmData.FrameworkCore.Game.GraphicsDevice;
 
-            basicEffect = new BasicEffect(device, null);
+            basicEffect = new BasicEffect(device);
             
             for (int i = 0; i < NumStillAnimations; i++)
             {
@@ -586,7 +585,7 @@ namespace Swarm
             if (UnitType == UnitTypeId.Worm)
             {
                 VertexPositionColor[] WVertices = new VertexPositionColor[8];
-                DynamicIndexBuffer ib = new DynamicIndexBuffer(renderTracer.Device, 24, BufferUsage.WriteOnly, IndexElementSize.SixteenBits);
+                DynamicIndexBuffer ib = new DynamicIndexBuffer(renderTracer.Device, IndexElementSize.SixteenBits, 24, BufferUsage.WriteOnly);
 
                 short[] ibData = new short[24] { 
                 0, 2, 
@@ -630,18 +629,14 @@ namespace Swarm
                     WVertices[7].Position = new Vector3(max.X, max.Y, min.Z);
 
                     basicEffect.World = Matrix.Identity;
-                    basicEffect.Begin();
 
                     for (int j = 0; j < basicEffect.CurrentTechnique.Passes.Count; j++)
                     {
                         EffectPass pass = basicEffect.CurrentTechnique.Passes[j];
-                        pass.Begin();
+                        pass.Apply();
 
                         renderTracer.Device.DrawUserIndexedPrimitives(PrimitiveType.LineList, WVertices, 0, WVertices.Length, ibData, 0, 12);
-                        
-                        pass.End();
                     }
-                    basicEffect.End();
                 }
             }
         }

@@ -15,7 +15,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using SwarmData;
-using SwarmData.Management;
 using SwarmData.Input;
 
 namespace Swarm
@@ -659,9 +658,8 @@ namespace Swarm
             if ((SwarmGame.PauseGame == false) && (SwarmGame.PauseGame2 == false))
             {
                 // Time only advances while neither pause flag is set. The script timings below are
-                // therefore unpaused real time since the first update, taken from ElapsedRealTime
-                // rather than game time.
-                elapsedSeconds += gameTime.ElapsedRealTime.Milliseconds / 1000.0f;
+                // therefore unpaused time since the first update.
+                elapsedSeconds += gameTime.ElapsedGameTime.Milliseconds / 1000.0f;
             }
             else
             {

@@ -58,7 +58,7 @@ namespace Swarm
         public sealed override void Draw(GameTime gameTime)
         {
             // Get the time elapsed since the last call to Draw...
-            float elapsed = (float)gameTime.ElapsedRealTime.TotalSeconds;
+            float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
             // ...count the number of times Draw has been called.
             // (this will be averaged to get frames per second)
             framecount++;

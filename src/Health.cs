@@ -78,7 +78,7 @@ namespace Swarm
             spriteBatch = null;
         }
 
-        public void AdjustHealth(float setting, bool bugBite, int bugType)
+        public void AdjustHealth(float setting, bool bugBite, int bugType = 0)
         {
             // Damage is halved, then halved again on difficulty 0 or doubled on difficulty 2, so a
             // setting of -2 becomes -0.5, -1 or -2. Any damage resets the combo kill count, even
@@ -280,7 +280,7 @@ namespace Swarm
 
             Viewport v = SwarmData.FrameworkCore.ScreenManager.GraphicsDevice.Viewport;
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             if (IsDead)
             {

@@ -189,11 +189,11 @@ namespace Swarm
             // it. Outside play the picture is drawn without blending.
             if (InGame)
             {
-                spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             }
             else
             {
-                spriteBatch.Begin(SpriteBlendMode.None);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque);
             }
 
             switch (numPicture)

@@ -206,7 +206,7 @@ namespace Swarm
         /// </summary>
         public override void Draw(GameTime gameTime)
         {
-            spriteObjBox.Color = new Color(255, 255, 255, TransitionAlpha);
+            spriteObjBox.Color = new Color(255, 255, 255, (int)TransitionAlpha);
 
             // スクリーンサイズ
             Viewport viewport = FrameworkCore.ScreenManager.GraphicsDevice.Viewport;
@@ -217,7 +217,7 @@ namespace Swarm
 
             for (int i = 0; i < 11; i++)
             {
-                Color color = new Color(150, 150, 150, fade);
+                Color color = new Color(150, 150, 150, (int)fade);
                 textMessageItemLeft[i].Color = color;
                 textMessageItemRight[i].Color = color;
             }

@@ -329,9 +329,9 @@ namespace Swarm
         /// </summary>
         public override void Draw(GameTime gameTime)
         {
-            spriteObjBox.Color = new Color(255, 255, 255, TransitionAlpha);
+            spriteObjBox.Color = new Color(255, 255, 255, (int)TransitionAlpha);
 
-            Color color = new Color(0, 253, 238,TransitionAlpha);
+            Color color = new Color(0, 253, 238, (int)TransitionAlpha);
 
             textCurrentLevelScore.Color = color;
             textPreviousLevelScore.Color = color;

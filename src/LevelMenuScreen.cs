@@ -297,7 +297,7 @@ namespace Swarm
 
             if (!SwarmGame.Unlocked)
             {
-                spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+                spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
                 if (SwarmGame.scores.LevelsCompleted < 1)
                 {

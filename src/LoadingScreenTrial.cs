@@ -151,7 +151,7 @@ namespace Swarm
         
         public override void FinalizeScreen()
         {
-            thread.Abort();
+            thread.Join();
             GameSound.StopAll();
             FrameworkCore.ScreenManager.FadeBackBufferToBlack(255);
         }
@@ -434,8 +434,6 @@ namespace Swarm
 
         void StartThread()
         {
-            Thread.CurrentThread.SetProcessorAffinity(new int[] { 3 });
-
             NextScreen.LoadContent();
 
             loadNextScreenGraphicsContent = true;

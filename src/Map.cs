@@ -8,9 +8,7 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
 
 using SwarmData;
-using SwarmData.Content;
 using SwarmData.Text;
-using SwarmData.Enumerations;
 #endregion
 
 namespace Swarm
@@ -281,15 +279,15 @@ namespace Swarm
             elapsedTime = 0f;
             transparency = 0f;
 
-            textMessageLives.Color = Color.TransparentBlack;
-            textMessageMapZoomed.Color = Color.TransparentBlack;
-            textMessageGreenCow.Color = Color.TransparentBlack;
-            textMessageShield.Color = Color.TransparentBlack;
-            textMessageTickTock.Color = Color.TransparentBlack;
-            textMessageRemainingAmmo.Color = Color.TransparentBlack;
-            textMessageLevelScore.Color = Color.TransparentBlack;
-            textMessageComboScore.Color = Color.TransparentBlack;
-            textMessageComboDescription.Color = Color.TransparentBlack;
+            textMessageLives.Color = Color.Transparent;
+            textMessageMapZoomed.Color = Color.Transparent;
+            textMessageGreenCow.Color = Color.Transparent;
+            textMessageShield.Color = Color.Transparent;
+            textMessageTickTock.Color = Color.Transparent;
+            textMessageRemainingAmmo.Color = Color.Transparent;
+            textMessageLevelScore.Color = Color.Transparent;
+            textMessageComboScore.Color = Color.Transparent;
+            textMessageComboDescription.Color = Color.Transparent;
         }
         #endregion
 
@@ -360,7 +358,7 @@ namespace Swarm
                     textMessageMapZoomed.Text = "";
                 }
 
-                textMessageGreenCow.Color = Color.TransparentBlack;
+                textMessageGreenCow.Color = Color.Transparent;
             }
 
 
@@ -558,7 +556,7 @@ namespace Swarm
 
             Vector3 position = new Vector3(mapPos.X * viewport.Width + titleSafe.X / 2f, 0f, mapPos.Y * viewport.Height - titleSafe.Y / 2f);
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             //  MAP
             spriteBatch.Draw(mapTexture, new Rectangle((int)(position.X - 100 * screenY), (int)(position.Z - 100 * screenY), (int)(210 * screenY), (int)(210 * screenY)), mapColor);

@@ -10,6 +10,7 @@
 using System;
 using SwarmData;
 using SwarmData.Screen;
+using SwarmData.Input;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

@@ -252,7 +252,7 @@ namespace Swarm
             // Fade the popup alpha during transitions.
             byte fade = TransitionAlpha;
             
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             // The background is tinted grey by fade with opaque alpha, so during transitions it
             // darkens toward black rather than turning see-through.
             spriteBatch.Draw(backgroundTexture, fullscreen, new Color(fade, fade, fade));

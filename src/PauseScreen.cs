@@ -4,9 +4,9 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
+using SwarmData;
 using SwarmData.Screen;
 using SwarmData.GameObject;
-using SwarmData.ScoreKeeping;
 using SwarmData.Input;
 #endregion
 
@@ -159,7 +159,7 @@ namespace Swarm
 
             byte fade = TransitionAlpha;
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
 
             spriteBatch.Draw(backgroundTexture, fullscreen, new Color(fade, fade, fade));
 

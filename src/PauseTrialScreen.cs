@@ -7,9 +7,7 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using SwarmData;
 using SwarmData.Screen;
-using SwarmData.Weapons;
 using SwarmData.Input;
-using SwarmData.Components;
 using SwarmData.Helper;
 
 
@@ -210,7 +208,7 @@ namespace Swarm
             Rectangle r = new Rectangle(0, 0, viewport.Width, viewport.Height);
             byte fadeAlpha = TransitionAlpha;
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             spriteBatch.Draw(backgroundTexture, r, new Color(fadeAlpha, fadeAlpha, fadeAlpha));
 
             if(!isActive)

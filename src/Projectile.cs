@@ -9,7 +9,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using SwarmData;
-using SwarmData.Particle;
 #endregion
 
 namespace Swarm

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using SwarmData;
 using SwarmData.Collision;
 using SwarmData.Render;
-using SwarmData.AI;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

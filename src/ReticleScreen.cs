@@ -230,7 +230,7 @@ namespace Swarm
             Vector2 center = new Vector2((float)viewport.Width / 2f, (float)viewport.Height / 2f);
             Vector2 textureCenter = new Vector2(256.0f * yRatio, 256.0f * yRatio);
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             if (scopeType == ReticleType.None && SwarmGame.CurrentAmmo > 0)
             {
                 switch (currentType)

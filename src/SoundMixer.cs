@@ -11,7 +11,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using SwarmData.Helper;
-using SwarmData.Content;
 #endregion
 
 namespace Swarm

@@ -76,7 +76,7 @@ namespace Swarm
 
             byte fade = TransitionAlpha;
 
-            spriteBatch.Begin(SpriteBlendMode.None);
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.Opaque);
 
             spriteBatch.Draw(backgroundTexture, rectTitle, new Color(fade, fade, fade));
             

@@ -8,22 +8,14 @@
  */
 using System;
 using SwarmData.Screen;
-using SwarmData.Old;
-using SwarmData.GameObject.Content;
 using Microsoft.Xna.Framework;
-using SwarmData.GameObject.Material;
-using SwarmData.Scene2D;
 using SwarmData.GameObject;
-using SwarmData.Audio;
 using SwarmData;
 using SwarmData.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using System.IO;
 using SwarmData.Text;
-using SwarmData.Serialization;
-using SwarmData.Core3D;
-using SwarmData.Serialization.GameScene;
 
 namespace Swarm
 {
@@ -146,12 +138,12 @@ namespace Swarm
             // 2 / 3 gives 170 and the scene behind stays partly visible.
             FrameworkCore.ScreenManager.FadeBackBufferToBlack(TransitionAlpha * 2/3);
 
-            spriteObjBox.Color = new Color(255, 255, 255, TransitionAlpha);
+            spriteObjBox.Color = new Color(255, 255, 255, (int)TransitionAlpha);
 
             for (int i = 0; i < 16; i++)
             {
                 // Text uses the same alpha as the frame, so both fade in and out together.
-                Color c = new Color(0, 253, 238, TransitionAlpha);
+                Color c = new Color(0, 253, 238, (int)TransitionAlpha);
                 textMessageItemLeft[i].Color = c;
                 textMessageItemMiddle[i].Color = c;
             }

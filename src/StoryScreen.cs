@@ -14,13 +14,9 @@ namespace Swarm
     using System.IO;
 
     using SwarmData;
-    using SwarmData.UI;
     using SwarmData.Screen;
     using SwarmData.GameObject;
-    using SwarmData.Enum;
-    using SwarmData.Resource;
     using SwarmData.Helper;
-    using CommandSys;
 
     public class StoryScreen : GameMenuScreen
     {

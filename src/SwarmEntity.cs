@@ -9,9 +9,7 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
-using SwarmData.Help;
 using SwarmData.Render;
-using SwarmData.Sound;
 #endregion
 
 namespace Swarm

@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using SwarmData;
-using SwarmData.Audio;
 using SwarmData.Screen;
 using System.Xml.Serialization;
 using System.Threading;
@@ -372,8 +371,8 @@ namespace Swarm
             GraphicsInfo graphicsInfo = new GraphicsInfo();
             graphicsInfo.screenWidth = 1920;
             graphicsInfo.screenHeight = 1080;
-            graphicsInfo.pixelShaderProfile = ShaderProfile.PS_2_0;
-            graphicsInfo.vertexShaderProfile = ShaderProfile.VS_2_0;
+            graphicsInfo.pixelShaderProfile = GraphicsProfile.Reach;
+            graphicsInfo.vertexShaderProfile = GraphicsProfile.Reach;
             ChangeGraphics(graphicsInfo);
         }
 
@@ -415,7 +414,7 @@ namespace Swarm
             map.UnloadContent();
             health.UnloadContent();
             reticles.UnloadContent();
-            threadWorker.Abort();
+            threadWorker.Join();
 
             base.UnloadContent();
         }
@@ -742,7 +741,6 @@ namespace Swarm
         private void StartWorkerThread()
         {
             threadWorker.Name = "Worker Thread";
-            Thread.CurrentThread.SetProcessorAffinity(new[] { 3 });
 
             bugSplat = new BugSplat();
             map = new Map();

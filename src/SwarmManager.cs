@@ -79,8 +79,6 @@ namespace Swarm
         protected override void Dispose(bool disposing)
         {
             this.stopThreads = true;
-            this.threadAI.Abort();
-            this.threadAnimation.Abort();
             base.Dispose(disposing);
         }
 
@@ -148,7 +146,6 @@ namespace Swarm
         private void StartAIThread()
         {
             Thread.CurrentThread.Name = "AI Thread";
-            Thread.CurrentThread.SetProcessorAffinity(new int[] { 3 });
             while (this.initComplete == false)
             {
                 Thread.Sleep(10);
@@ -207,7 +204,6 @@ namespace Swarm
 
         private void StartAnimationThread()
         {
-            Thread.CurrentThread.SetProcessorAffinity(new int[] { 4 });
             while (this.initComplete == false)
             {
                 Thread.Sleep(10);

@@ -75,7 +75,7 @@ namespace Swarm
                 }
             }
 
-            myVertexDeclaration = new VertexDeclaration(SwarmData.FrameworkCore.Game.GraphicsDevice, VertexPositionColor.VertexElements);
+            myVertexDeclaration = VertexPositionColor.VertexDeclaration;
         }
 
         private void SetUpIndices()
@@ -132,23 +132,16 @@ namespace Swarm
             effect.Parameters["xView"].SetValue(SwarmData.FrameworkCore.CurrentCamera.FirstCamera.ViewMatrix);
             effect.Parameters["xProjection"].SetValue(SwarmData.FrameworkCore.CurrentCamera.FirstCamera.ProjectionMatrix);
             effect.Parameters["xWorld"].SetValue(world);
-            effect.Begin();
 
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
-                pass.Begin();
+                pass.Apply();
 
-                // The vertex declaration is set in each pass before the vertices are drawn from
-                // the user arrays.
-                SwarmData.FrameworkCore.Game.GraphicsDevice.VertexDeclaration = myVertexDeclaration;
                 // The primitive count is the index count divided by three, one per triangle.
                 SwarmData.FrameworkCore.Game.GraphicsDevice.DrawUserIndexedPrimitives(PrimitiveType.TriangleList,
                                                                vertices, 0, vertices.Length,
                                                                indices, 0, indices.Length / 3);
-                pass.End();
             }
-
-            effect.End();
         }
     }
 }

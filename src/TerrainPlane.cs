@@ -2,7 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using SwarmData;
-using SwarmData.Art;
 using SwarmData.GameObject;
 using SwarmData.Screen;
 
@@ -30,8 +29,8 @@ namespace Swarm
 
             public static VertexElement[] VertexElements = new VertexElement[]
 		    {
-			    new VertexElement( 0, 0, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0 ),
-			    new VertexElement( 0, 12, VertexElementFormat.Vector2, VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 0 ),
+			    new VertexElement( 0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0 ),
+			    new VertexElement( 12, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 0 ),
 		    };
 
             public static int SizeInBytes = (3 + 2) * sizeof(float);
@@ -73,31 +72,27 @@ namespace Swarm
                 new Vector3(3000f, 5, 3000f),
                 new Vector2(1, 1));
 
-            vertexBuffer = new VertexBuffer(device, vertices.Length * MyOwnVertexFormat.SizeInBytes, BufferUsage.WriteOnly);
+            vertexBuffer = new VertexBuffer(device, new VertexDeclaration(MyOwnVertexFormat.VertexElements), vertices.Length, BufferUsage.WriteOnly);
             vertexBuffer.SetData<MyOwnVertexFormat>(vertices);
 
-            vertexDeclaration = new VertexDeclaration(device, MyOwnVertexFormat.VertexElements);
+            vertexDeclaration = vertexBuffer.VertexDeclaration;
         }
 
         public void Draw(GameTime gameTime)
         {
 
-            device.RenderState.CullMode = CullMode.None;
+            device.RasterizerState = RasterizerState.CullNone;
             
             effect.CurrentTechnique = effect.Techniques["Simplest"];
             effect.Parameters["xViewProjection"].SetValue(FrameworkCore.CurrentCamera.FirstCamera.ViewMatrix * FrameworkCore.CurrentCamera.FirstCamera.ProjectionMatrix);
             effect.Parameters["xTexture"].SetValue(streetTexture);
 
-                effect.Begin();
                 foreach (EffectPass pass in effect.CurrentTechnique.Passes)
                 {
-                    pass.Begin();                   
-                    device.VertexDeclaration = vertexDeclaration;
-                    device.Vertices[0].SetSource(vertexBuffer, 0, MyOwnVertexFormat.SizeInBytes);
+                    pass.Apply();
+                    device.SetVertexBuffer(vertexBuffer);
                     device.DrawPrimitives(PrimitiveType.TriangleList, 0, 2);
-                    pass.End();
                 }
-                effect.End();
 
         }
     }

@@ -121,10 +121,10 @@ namespace Swarm
             // Use the color we want...
 
                 textMessageItem = new TextItem(messageFont, message, 0, 0,
-                    new Microsoft.Xna.Framework.Graphics.Color((byte)136, (byte)217, (byte)224));
+                    new Microsoft.Xna.Framework.Color((byte)136, (byte)217, (byte)224));
                 FrameworkCore.TextManager.AddText(textMessageItem);
                 textControlsItem = new TextItem(messageFont, controls, 0, 0,
-                    Microsoft.Xna.Framework.Graphics.Color.White);
+                    Microsoft.Xna.Framework.Color.White);
 
             weaponDesc[0]="           BugSpray     \n\n  Pretty much useless...? ";
             weaponDesc[1]="         M4 Carbine     \n\n       Your standard    \n       assault rifle.   \n    You know the drill  ";
@@ -369,25 +369,25 @@ namespace Swarm
             Vector2 centerScreen = new Vector2((float)(viewport.Height/2+rect.X), (float)(viewport.Height/2));         // Ok, I just need the screen center.
             Vector3 centerScreen3 = new Vector3(centerScreen, 0.0f);        // with the Z as well.
 
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend);      // This will draw the background of the Weapon Selector. It is a graphic of the HUD background.
-            spriteBatch.Draw(SwarmGame.backgroundTexture, rect, new Microsoft.Xna.Framework.Graphics.Color((byte)255, (byte)255, (byte)255, Convert.ToByte(55)));
-            spriteBatch.Draw(SwarmGame.frameTexture, rect, new Microsoft.Xna.Framework.Graphics.Color((byte)255, (byte)255, (byte)255, Convert.ToByte(255)));
+            spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);      // This will draw the background of the Weapon Selector. It is a graphic of the HUD background.
+            spriteBatch.Draw(SwarmGame.backgroundTexture, rect, new Microsoft.Xna.Framework.Color((byte)255, (byte)255, (byte)255, Convert.ToByte(55)));
+            spriteBatch.Draw(SwarmGame.frameTexture, rect, new Microsoft.Xna.Framework.Color((byte)255, (byte)255, (byte)255, Convert.ToByte(255)));
             rect.X += (int)(rect.Height*0.045f);
             rect.Y += (int)(rect.Height*0.027f);
             rect.Height = (int)(0.92f*viewport.Height);
             rect.Width = (int)(0.92f*viewport.Height);
 
-            spriteBatch.Draw(SwarmGame.infoTexture, rect, new Microsoft.Xna.Framework.Graphics.Color((byte)255, (byte)255, (byte)255, Convert.ToByte(55)));
+            spriteBatch.Draw(SwarmGame.infoTexture, rect, new Microsoft.Xna.Framework.Color((byte)255, (byte)255, (byte)255, Convert.ToByte(55)));
             spriteBatch.End();
 
-            Microsoft.Xna.Framework.Graphics.Color fontColor = new Microsoft.Xna.Framework.Graphics.Color((byte)155, (byte)155, (byte)155, TransitionAlpha);
+            Microsoft.Xna.Framework.Color fontColor = new Microsoft.Xna.Framework.Color((byte)155, (byte)155, (byte)155, TransitionAlpha);
 
            //The draw to the screen when rotating, the wheel. Aligns into its own SpriteBatch begin..code.
             Vector2 wheelCenter =  new Vector2((float)(SwarmGame.wheelTexture.Height/2) , (float)(SwarmGame.wheelTexture.Height/2));
             Vector2 wheelSize = new Vector2(viewport.Height * 0.0011f, viewport.Height * 0.0011f);
 
             Matrix transformation = Matrix.CreateTranslation(-centerScreen3) * Matrix.CreateRotationZ(rotation) * Matrix.CreateTranslation(centerScreen3);
-            spriteBatch.Begin(SpriteBlendMode.AlphaBlend,SpriteSortMode.Immediate,SaveStateMode.None,transformation);
+            spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied, null, null, null, null, transformation);
 
             for (int x=0;x<8;x++)
             {
@@ -396,17 +396,17 @@ namespace Swarm
                 spriteBatch.Draw(SwarmGame.wheelTexture, vecGuns, null, fontColor, x * rotAngle, wheelCenter, wheelSize , SpriteEffects.None, 0f);
                 if (unlocked[x] || SwarmGame.Unlocked)
                 {
-                    spriteBatch.Draw(SwarmGame.wheelTexture, vecGuns, null, new Microsoft.Xna.Framework.Graphics.Color((byte)200, (byte)200, (byte)200, fontColor.A), x * rotAngle, wheelCenter, wheelSize, SpriteEffects.None, 0f);
+                    spriteBatch.Draw(SwarmGame.wheelTexture, vecGuns, null, new Microsoft.Xna.Framework.Color((byte)200, (byte)200, (byte)200, fontColor.A), x * rotAngle, wheelCenter, wheelSize, SpriteEffects.None, 0f);
                     spriteBatch.Draw(SwarmGame.gunTexture[x], CalcRectangle(x), null, fontColor, x * rotAngle, wheelCenter, wheelSize*0.7f, SpriteEffects.None, 0f);
                 }
             }//end for
             spriteBatch.End();
 
             //the testEffect is here for the fade out for the Weapon Selector.
-            Microsoft.Xna.Framework.Graphics.Color testEffect = textMessageItem.Color;
-            textMessageItem.Color = new Microsoft.Xna.Framework.Graphics.Color(testEffect.R, testEffect.G, testEffect.B, TransitionAlpha);
-            Microsoft.Xna.Framework.Graphics.Color testEffect2 = textControlsItem.Color;
-            textControlsItem.Color = new Microsoft.Xna.Framework.Graphics.Color(testEffect2.R, testEffect2.G, testEffect2.B, TransitionAlpha);
+            Microsoft.Xna.Framework.Color testEffect = textMessageItem.Color;
+            textMessageItem.Color = new Microsoft.Xna.Framework.Color(testEffect.R, testEffect.G, testEffect.B, TransitionAlpha);
+            Microsoft.Xna.Framework.Color testEffect2 = textControlsItem.Color;
+            textControlsItem.Color = new Microsoft.Xna.Framework.Color(testEffect2.R, testEffect2.G, testEffect2.B, TransitionAlpha);
             //END of the fade for the Weapon Selector.
         }//end DRAW
         
