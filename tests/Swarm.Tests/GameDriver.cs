@@ -1,0 +1,201 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using SwarmData;
+using SwarmData.Screen;
+
+namespace Swarm.Tests
+{
+    /// <summary>
+    /// Runs a SwarmGame on a thread of its own, as Main does, and runs each test step inside one of
+    /// its frames. Keys are "pressed" by putting them in the keyboard state MonoGame reports, so the
+    /// game reads them through its own input classes.
+    /// </summary>
+    public sealed class GameDriver : IDisposable
+    {
+        private readonly Thread thread;
+        private readonly object sync = new object();
+        private Func<bool> step;
+        private Exception failure;
+        private SwarmGame game;
+
+        public GameDriver()
+        {
+            using (ManualResetEventSlim started = new ManualResetEventSlim())
+            {
+                thread = new Thread(() =>
+                {
+                    // MonoGame takes the first thread that used it for the game's thread.
+                    typeof(Microsoft.Xna.Framework.Game).Assembly.GetType("Microsoft.Xna.Framework.Threading")
+                        .GetField("_mainThreadId", BindingFlags.NonPublic | BindingFlags.Static)
+                        .SetValue(null, Environment.CurrentManagedThreadId);
+                    game = new SwarmGame();
+                    game.Components.Add(new Stepper(game, this));
+                    started.Set();
+                    game.Run();
+                });
+                thread.IsBackground = true;
+                thread.Start();
+                started.Wait();
+            }
+            Until(() => SwarmGame.ResourcesLoaded, 60);
+        }
+
+        public SwarmGame Game
+        {
+            get { return game; }
+        }
+
+        /// <summary>The screen on top of the screen manager's stack.</summary>
+        public GameScreen TopScreen
+        {
+            get
+            {
+                return Get(() =>
+                {
+                    List<GameScreen> screens = (List<GameScreen>)typeof(GameScreenManager)
+                        .GetField("screens", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .GetValue(FrameworkCore.ScreenManager);
+                    return screens.Count == 0 ? null : screens[screens.Count - 1];
+                });
+            }
+        }
+
+        /// <summary>Runs <paramref name="action"/> in the game's next frame.</summary>
+        public void Do(System.Action action)
+        {
+            Until(() => { action(); return true; }, 30);
+        }
+
+        public T Get<T>(Func<T> value)
+        {
+            T result = default(T);
+            Do(() => result = value());
+            return result;
+        }
+
+        public void Frames(int count)
+        {
+            int left = count;
+            Until(() => --left <= 0, 60);
+        }
+
+        /// <summary>Checks <paramref name="condition"/> once a frame until it holds; false after the time.</summary>
+        public bool Until(Func<bool> condition, double seconds = 20)
+        {
+            lock (sync)
+            {
+                failure = null;
+                step = condition;
+                DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+                while (step != null && thread.IsAlive && DateTime.UtcNow < end)
+                {
+                    Monitor.Wait(sync, 100);
+                }
+                bool done = step == null;
+                step = null;
+                if (failure != null)
+                {
+                    throw new InvalidOperationException("A test step failed in the game's frame.", failure);
+                }
+                return done;
+            }
+        }
+
+        /// <summary>Waits until a screen of type <typeparamref name="T"/> is on top.</summary>
+        public T WaitForScreen<T>(double seconds = 20) where T : GameScreen
+        {
+            T screen = null;
+            Until(() => (screen = TopOfStack() as T) != null && screen.ScreenState == ScreenState.Active, seconds);
+            return screen;
+        }
+
+        /// <summary>Holds <paramref name="key"/> down for one frame, then lets it go.</summary>
+        public void Press(Keys key)
+        {
+            Do(() => Keyboard().Add(key));
+            Do(() => Keyboard().Remove(key));
+        }
+
+        /// <summary>Holds <paramref name="key"/> down for the given frames.</summary>
+        public void Hold(Keys key, int frames)
+        {
+            Do(() => Keyboard().Add(key));
+            Frames(frames);
+            Do(() => Keyboard().Remove(key));
+        }
+
+        public bool IsRunning
+        {
+            get { return thread.IsAlive; }
+        }
+
+        public void Dispose()
+        {
+            if (thread.IsAlive)
+            {
+                Do(() => game.Exit());
+                thread.Join(TimeSpan.FromSeconds(30));
+            }
+        }
+
+        private GameScreen TopOfStack()
+        {
+            List<GameScreen> screens = (List<GameScreen>)typeof(GameScreenManager)
+                .GetField("screens", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(FrameworkCore.ScreenManager);
+            return screens.Count == 0 ? null : screens[screens.Count - 1];
+        }
+
+        /// <summary>The list of keys down that MonoGame's keyboard state is made from.</summary>
+        private static List<Keys> Keyboard()
+        {
+            return (List<Keys>)typeof(Microsoft.Xna.Framework.Input.Keyboard)
+                .GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        }
+
+        private void RunStep()
+        {
+            lock (sync)
+            {
+                if (step == null)
+                {
+                    return;
+                }
+                try
+                {
+                    if (step())
+                    {
+                        step = null;
+                    }
+                }
+                catch (Exception e)
+                {
+                    failure = e;
+                    step = null;
+                }
+                Monitor.PulseAll(sync);
+            }
+        }
+
+        /// <summary>The component through which the driver's steps run in the game's frames.</summary>
+        private sealed class Stepper : GameComponent
+        {
+            private readonly GameDriver driver;
+
+            public Stepper(Game game, GameDriver driver)
+                : base(game)
+            {
+                this.driver = driver;
+            }
+
+            public override void Update(GameTime gameTime)
+            {
+                driver.RunStep();
+            }
+        }
+    }
+}
