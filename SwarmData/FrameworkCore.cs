@@ -3,6 +3,7 @@ using System.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
+using SwarmData.Camera;
 using SwarmData.Collision;
 using SwarmData.Render;
 using SwarmData.Screen;
@@ -30,6 +31,7 @@ namespace SwarmData
         private static SpriteBatch spriteBatch;
         private static Texture2D blankTexture;
         private static TimeSpan elapsedDeltaTime;
+        private static ViewCamera defaultCamera;
 
         private readonly GraphicsDeviceManager graphics;
 
@@ -87,8 +89,14 @@ namespace SwarmData
             get { return collisionContext; }
         }
 
-        /// <summary>The camera the 3D scene is drawn through; null draws no 3D scene.</summary>
+        /// <summary>The camera the 3D scene is drawn through: a stage's, else the default one.</summary>
         public static ViewCamera CurrentCamera { get; internal set; }
+
+        /// <summary>The view used while no stage camera is current (menus).</summary>
+        internal static ViewCamera DefaultCamera
+        {
+            get { return defaultCamera; }
+        }
 
         /// <summary>The graphics device's viewport.</summary>
         public static Viewport CurrentViewport
@@ -176,7 +184,8 @@ namespace SwarmData
         protected override void Initialize()
         {
             renderContext = new RenderContext();
-            CurrentCamera = null;
+            defaultCamera = new ViewCamera(new FollowCamera(), new Rectangle(0, 0, ViewWidth, ViewHeight));
+            CurrentCamera = defaultCamera;
             inputManager = new InputComponentManager();
             fontManager = new FontManager();
             textManager = new TextManager();
@@ -226,18 +235,14 @@ namespace SwarmData
             tracer.Device = device;
             tracer.GameTime = gameTime;
 
-            ViewCamera camera = CurrentCamera;
-            if (camera != null)
-            {
-                tracer.View = camera.FirstCamera.ViewMatrix;
-                tracer.Projection = camera.FirstCamera.ProjectionMatrix;
+            tracer.View = CurrentCamera.FirstCamera.ViewMatrix;
+            tracer.Projection = CurrentCamera.FirstCamera.ProjectionMatrix;
 
-                device.BlendState = BlendState.Opaque;
-                device.DepthStencilState = DepthStencilState.Default;
-                device.RasterizerState = RasterizerState.CullCounterClockwise;
-                device.SamplerStates[0] = SamplerState.LinearWrap;
-                renderContext.Scene3DRoot.Draw(tracer);
-            }
+            device.BlendState = BlendState.Opaque;
+            device.DepthStencilState = DepthStencilState.Default;
+            device.RasterizerState = RasterizerState.CullCounterClockwise;
+            device.SamplerStates[0] = SamplerState.LinearWrap;
+            renderContext.Scene3DRoot.Draw(tracer);
 
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             GameSceneNode[] layers = renderContext.Scene2DLayers;

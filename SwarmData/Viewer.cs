@@ -20,13 +20,13 @@ namespace SwarmData
         }
 
         /// <summary>
-        /// Forgets the named view; if it was the current one, no view is current afterwards.
+        /// Forgets the named view; if it was the current one, the default view is current afterwards.
         /// </summary>
         public void RemoveCamera(string name)
         {
             if (FrameworkCore.CurrentCamera == cameras[name])
             {
-                FrameworkCore.CurrentCamera = null;
+                FrameworkCore.CurrentCamera = FrameworkCore.DefaultCamera;
             }
             cameras.Remove(name);
         }

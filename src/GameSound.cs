@@ -42,22 +42,19 @@ namespace Swarm
 
         /// <summary>
         /// Plays the cue named like the track, placed at the emitter as heard from the current
-        /// camera (flat while there is no camera), and returns it.
+        /// camera, and returns it.
         /// </summary>
         public static Cue Play3D(SoundTrack track, AudioEmitter emitter)
         {
             lock (syncRoot)
             {
                 Cue cue = FrameworkCore.SoundManager.GetCue(track.ToString());
-                if (FrameworkCore.CurrentCamera != null)
-                {
-                    CameraBase camera = FrameworkCore.CurrentCamera.FirstCamera;
-                    Matrix cameraWorld = Matrix.Invert(camera.ViewMatrix);
-                    listener.Position = camera.Position;
-                    listener.Forward = cameraWorld.Forward;
-                    listener.Up = cameraWorld.Up;
-                    cue.Apply3D(listener, emitter);
-                }
+                CameraBase camera = FrameworkCore.CurrentCamera.FirstCamera;
+                Matrix cameraWorld = Matrix.Invert(camera.ViewMatrix);
+                listener.Position = camera.Position;
+                listener.Forward = cameraWorld.Forward;
+                listener.Up = cameraWorld.Up;
+                cue.Apply3D(listener, emitter);
                 return Start(cue);
             }
         }
