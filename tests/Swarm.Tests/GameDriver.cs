@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using SwarmData;
 using SwarmData.Screen;
@@ -22,8 +24,17 @@ namespace Swarm.Tests
         private Exception failure;
         private SwarmGame game;
 
-        public GameDriver()
+        /// <summary>
+        /// Starts a game as a new process would: the game's static state anew, a trial unless
+        /// <paramref name="paid"/>, and a storage folder of its own (or <paramref name="storage"/>).
+        /// </summary>
+        public GameDriver(bool paid = false, string storage = null)
         {
+            typeof(SwarmGame).TypeInitializer.Invoke(null, null);
+            Guide.SimulateTrialMode = !paid;
+            StorageFolder = storage ?? Path.Combine(Path.GetTempPath(), "swarm-tests", Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("SWARM_STORAGE", StorageFolder);
+
             using (ManualResetEventSlim started = new ManualResetEventSlim())
             {
                 thread = new Thread(() =>
@@ -43,6 +54,9 @@ namespace Swarm.Tests
             }
             Until(() => SwarmGame.ResourcesLoaded, 60);
         }
+
+        /// <summary>The folder that stands for the game's storage device.</summary>
+        public string StorageFolder { get; private set; }
 
         public SwarmGame Game
         {
