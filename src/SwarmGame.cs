@@ -410,11 +410,11 @@ namespace Swarm
         /// </summary>
         protected override void UnloadContent()
         {
+            threadWorker.Join();
             bugSplat.UnloadContent();
             map.UnloadContent();
             health.UnloadContent();
             reticles.UnloadContent();
-            threadWorker.Join();
 
             base.UnloadContent();
         }

@@ -52,7 +52,6 @@ namespace Swarm.Tests
                 thread.Start();
                 started.Wait();
             }
-            Until(() => SwarmGame.ResourcesLoaded, 60);
         }
 
         /// <summary>The folder that stands for the game's storage device.</summary>
