@@ -12,7 +12,8 @@ namespace Swarm
     /// Keeps the save data on a storage device: SwarmGame.scores (settings, awards, unlocks,
     /// totals, level best scores) and the high-score table, as two XML files in the named storage
     /// container. When added to the game it asks for the device and loads from it; after a lost
-    /// device (storageWasLost) it writes the progress it holds to the new device instead.
+    /// device (storageWasLost) it writes the progress the game holds, the table included, to the
+    /// new device instead.
     /// </summary>
     public class HighscoreComponent : GameComponent
     {
@@ -23,7 +24,9 @@ namespace Swarm
         private const string HighscoresFileName = "Highscores.xml";
 
         private readonly string containerName;
-        private readonly List<Highscore> highscores = new List<Highscore>();
+
+        /// <summary>The table, kept for the component that replaces this one after a lost device.</summary>
+        private static List<Highscore> highscores = new List<Highscore>();
 
         /// <summary>Set by SwarmGame once it has reported the device as removed.</summary>
         public bool isDisconnected;
@@ -71,7 +74,7 @@ namespace Swarm
 
         /// <summary>
         /// Reads the scores and the table from the device, where they were saved before; without
-        /// saved files the game keeps what it has.
+        /// saved files the game keeps its scores and starts an empty table.
         /// </summary>
         private void LoadGame()
         {
@@ -86,11 +89,8 @@ namespace Swarm
                 }
 
                 string highscoresFile = Path.Combine(container.Path, HighscoresFileName);
-                if (File.Exists(highscoresFile))
-                {
-                    highscores.Clear();
-                    highscores.AddRange((List<Highscore>)ReadXml(highscoresFile, typeof(List<Highscore>)));
-                }
+                highscores = File.Exists(highscoresFile) ?
+                    (List<Highscore>)ReadXml(highscoresFile, typeof(List<Highscore>)) : new List<Highscore>();
             }
         }
 
@@ -118,10 +118,10 @@ namespace Swarm
         /// </summary>
         public int GetHighscores(Highscore[] highscores)
         {
-            int count = Math.Min(highscores.Length, this.highscores.Count);
+            int count = Math.Min(highscores.Length, HighscoreComponent.highscores.Count);
             for (int i = 0; i < count; i++)
             {
-                highscores[i] = this.highscores[i];
+                highscores[i] = HighscoreComponent.highscores[i];
             }
             return count;
         }
