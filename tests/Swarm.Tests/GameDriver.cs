@@ -30,7 +30,12 @@ namespace Swarm.Tests
         /// </summary>
         public GameDriver(bool paid = false, string storage = null)
         {
-            typeof(SwarmGame).TypeInitializer.Invoke(null, null);
+            // Earlier games are finalized first (their windows otherwise break this one's drawing),
+            // then SwarmGame's static initializer runs again (TypeInitializer.Invoke does not).
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            IntPtr initializer = typeof(SwarmGame).TypeInitializer.MethodHandle.GetFunctionPointer();
+            ((System.Action)Activator.CreateInstance(typeof(System.Action), null, initializer))();
             Guide.SimulateTrialMode = !paid;
             StorageFolder = storage ?? Path.Combine(Path.GetTempPath(), "swarm-tests", Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("SWARM_STORAGE", StorageFolder);
@@ -52,6 +57,7 @@ namespace Swarm.Tests
                 thread.Start();
                 started.Wait();
             }
+            Until(() => SwarmGame.ResourcesLoaded, 60);
         }
 
         /// <summary>The folder that stands for the game's storage device.</summary>

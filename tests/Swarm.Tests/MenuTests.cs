@@ -18,7 +18,7 @@ namespace Swarm.Tests
         [Fact]
         public void TrialStartsWithSplashSkippableStoryAndTrialMenu()
         {
-            using (GameDriver d = NewGame())
+            using (GameDriver d = new GameDriver())
             {
                 Assert.True(Guide.IsTrialMode);
                 Assert.NotNull(d.WaitForScreen<StoryScreen>(60));
@@ -38,7 +38,7 @@ namespace Swarm.Tests
         [Fact]
         public void ExitBoxCancelKeepsTheMenuAndAcceptEndsTheGame()
         {
-            using (GameDriver d = NewGame())
+            using (GameDriver d = new GameDriver())
             {
                 MainMenuScreen menu = ToMainMenu(d);
                 d.Press(Keys.Escape);
@@ -56,7 +56,7 @@ namespace Swarm.Tests
         [Fact]
         public void SecretCodeOnTheMainMenuUnlocks()
         {
-            using (GameDriver d = NewGame())
+            using (GameDriver d = new GameDriver())
             {
                 ToMainMenu(d);
                 d.Press(Keys.Left);
@@ -72,7 +72,7 @@ namespace Swarm.Tests
         [Fact]
         public void OptionsChangeVolumesDifficultyAndInvertYAtOnceAndTheTrialSavesNothing()
         {
-            using (GameDriver d = NewGame())
+            using (GameDriver d = new GameDriver())
             {
                 ToMainMenu(d);
                 Choose(d, 2);
@@ -106,7 +106,7 @@ namespace Swarm.Tests
         [Fact]
         public void HelpPagesToItsLastPictureAndCreditsCloseBackToTheMenu()
         {
-            using (GameDriver d = NewGame())
+            using (GameDriver d = new GameDriver())
             {
                 ToMainMenu(d);
                 Choose(d, 1);
@@ -129,7 +129,7 @@ namespace Swarm.Tests
         [Fact]
         public void UnlockAsksForAnotherProfileAndTheGameStaysATrial()
         {
-            using (GameDriver d = NewGame())
+            using (GameDriver d = new GameDriver())
             using (ConsoleCapture console = new ConsoleCapture())
             {
                 MainMenuScreen menu = ToMainMenu(d);
@@ -152,7 +152,7 @@ namespace Swarm.Tests
         [Fact]
         public void ReturnLeadsToTheBuyScreenWhichSignsInAndExits()
         {
-            using (GameDriver d = NewGame())
+            using (GameDriver d = new GameDriver())
             using (ConsoleCapture console = new ConsoleCapture())
             {
                 ToMainMenu(d);
@@ -176,7 +176,7 @@ namespace Swarm.Tests
         [Fact]
         public void TrialEndedBuyShowsANoticeThatLeadsBackToItAndBQuits()
         {
-            using (GameDriver d = NewGame())
+            using (GameDriver d = new GameDriver())
             {
                 ToMainMenu(d);
                 d.Do(() => SwarmGame.ReturnToTrialOverScreen(null, EventArgs.Empty));
@@ -196,22 +196,6 @@ namespace Swarm.Tests
                 d.Press(Keys.Back);
                 Assert.True(SpinWait.SpinUntil(() => !d.IsRunning, TimeSpan.FromSeconds(30)));
             }
-        }
-
-        /// <summary>
-        /// Starts a trial as a new process would. The driver's TypeInitializer.Invoke does not run
-        /// an initializer a second time on .NET 10, so SwarmGame's is run here; and the games
-        /// before are finalised first, since their finalisers, run later, break the X display
-        /// of this one.
-        /// </summary>
-        private static GameDriver NewGame()
-        {
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
-            IntPtr initializer = typeof(SwarmGame).TypeInitializer.MethodHandle.GetFunctionPointer();
-            System.Action initialize = (System.Action)Activator.CreateInstance(typeof(System.Action), null, initializer);
-            initialize();
-            return new GameDriver();
         }
 
         /// <summary>Skips the splash and the story and presses Start on the main menu.</summary>
