@@ -1,0 +1,350 @@
+using System;
+using System.Collections;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using SwarmData;
+using SwarmData.Screen;
+using SwarmData.Text;
+using Xunit;
+
+namespace Swarm.Tests
+{
+    /// <summary>
+    /// A game playing one level, paused so that the bugs stand still while the tests set and read
+    /// the rules' state (the award checks, Map and Health still run each frame).
+    /// </summary>
+    public abstract class PausedLevel : IDisposable
+    {
+        protected PausedLevel(bool paid, string level)
+        {
+            Driver = FreshGame.Start(paid);
+            DateTime end = DateTime.UtcNow.AddSeconds(90);
+            GameScreen top;
+            while (!((top = Driver.TopScreen) is MainMenuScreen && top.ScreenState == ScreenState.Active))
+            {
+                Assert.True(DateTime.UtcNow < end, "no main menu");
+                if (top is CydemexSplashScreen || top is StoryScreen)
+                {
+                    Driver.Press(Keys.Enter);
+                }
+                Driver.Frames(5);
+            }
+            Driver.Do(() =>
+            {
+                GameScreen menu = top;
+                menu.NextScreen = new LoadingScreen();
+                menu.NextScreen.NextScreen = new FirstStageScreen(level);
+                menu.ExitScreen();
+            });
+            Stage = Driver.WaitForScreen<FirstStageScreen>(180);
+            Assert.NotNull(Stage);
+            Driver.Frames(2);
+            Driver.Do(() => SwarmGame.PauseGame = true);
+        }
+
+        public GameDriver Driver { get; private set; }
+
+        public FirstStageScreen Stage { get; private set; }
+
+        public void Dispose()
+        {
+            Driver.Dispose();
+        }
+    }
+
+    public sealed class TrialDemoLevel : PausedLevel
+    {
+        public TrialDemoLevel() : base(false, "Demo.level") { }
+    }
+
+    public sealed class PaidBossLevel : PausedLevel
+    {
+        public PaidBossLevel() : base(true, "Stage5.level") { }
+    }
+
+    [Collection("Game")]
+    public class TrialRuleTests : IClassFixture<TrialDemoLevel>
+    {
+        private readonly GameDriver d;
+
+        public TrialRuleTests(TrialDemoLevel level)
+        {
+            d = level.Driver;
+        }
+
+        private static GameTime Elapsed(int milliseconds)
+        {
+            return new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(milliseconds));
+        }
+
+        [Fact]
+        public void DamageIsHalvedScaledByDifficultyAndSpacedHalfASecond()
+        {
+            d.Do(() =>
+            {
+                Health health = SwarmGame.Health;
+                float[] expected = { 9.5f, 9f, 8f };
+                for (int difficulty = 0; difficulty < 3; difficulty++)
+                {
+                    SwarmGame.scores.Difficulty = difficulty;
+                    health.healthLevel = 10f;
+                    SwarmGame.currentComboKills = 5;
+                    health.Update(Elapsed(600));
+                    health.AdjustHealth(-2f, true);
+                    Assert.Equal(expected[difficulty], health.healthLevel);
+                    Assert.Equal(expected[difficulty] / 10f, SwarmGame.CurrentHealth);
+                    Assert.Equal(0, SwarmGame.currentComboKills);
+
+                    SwarmGame.currentComboKills = 5;
+                    health.AdjustHealth(-2f, true);
+                    Assert.Equal(expected[difficulty], health.healthLevel);
+                    Assert.Equal(0, SwarmGame.currentComboKills);
+                }
+                SwarmGame.scores.Difficulty = 1;
+
+                health.healthLevel = 5f;
+                health.AdjustHealth(1f, false);
+                Assert.Equal(6f, health.healthLevel);
+                health.healthLevel = 9.5f;
+                health.AdjustHealth(2f, false);
+                Assert.Equal(10f, health.healthLevel);
+                Assert.Equal(1f, SwarmGame.CurrentHealth);
+            });
+        }
+
+        [Fact]
+        public void EmptyHealthSpendsAnExtraLifeElseEndsTheMission()
+        {
+            d.Do(() =>
+            {
+                Health health = SwarmGame.Health;
+                GamePlayer player = SwarmGame.SinglePlayer;
+                int life = player.Life;
+                TextItem pickup = (TextItem)typeof(BaseStageScreen)
+                    .GetField("textPickup", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SwarmGame.CurrentStage);
+
+                SwarmGame.scores.ExtraLives = 1;
+                health.healthLevel = 1f;
+                health.Update(Elapsed(600));
+                health.AdjustHealth(-10f, true);
+                Assert.Equal(0, SwarmGame.scores.ExtraLives);
+                Assert.Equal(10f, health.healthLevel);
+                Assert.False(health.IsDead);
+                Assert.Equal("USED A LIFE!", pickup.Text);
+                Assert.False(SwarmGame.CurrentGameLevel.IsMissionFailed());
+
+                health.Update(Elapsed(600));
+                health.AdjustHealth(-40f, true);
+                Assert.Equal(0f, health.healthLevel);
+                Assert.True(health.IsDead);
+                Assert.Equal(0, player.Life);
+                Assert.True(SwarmGame.CurrentGameLevel.IsMissionFailed());
+
+                player.Life = life;
+                health.IsDead = false;
+                health.healthLevel = 10f;
+            });
+        }
+
+        [Fact]
+        public void TrialGrantsNoScoreAwardsButM4FromLevelTwo()
+        {
+            Assert.False(d.Get(() => SwarmGame.scores.M4Unlocked));
+            d.Do(() =>
+            {
+                SwarmGame.scores.TotalHighScore = 2000000;
+                SwarmGame.currentLifeScore = 30000;
+                SwarmGame.scores.TotalBugsKilled = 10000;
+                SwarmGame.scores.TotalBugsJumpedOn = 100;
+                SwarmGame.scores.LevelsCompleted = 17;
+                SwarmGame.CurrentLevel = 2;
+            });
+            Assert.True(d.Until(() => SwarmGame.scores.M4Unlocked));
+            d.Frames(3);
+            d.Do(() =>
+            {
+                Scores s = SwarmGame.scores;
+                Assert.False(s.ShotgunUnlocked || s.SMGUnlocked || s.SniperUnlocked || s.RocketLauncherUnlocked
+                    || s.MiniGunUnlocked || s.HammerHeadUnlocked || s.Score1000000Points || s.Kill10000Bugs
+                    || s.JumpOn100Bugs || s.CompleteAllLevels);
+                Assert.Equal(0, s.ExtraLives);
+                Assert.Equal(30000, SwarmGame.currentLifeScore);
+                Assert.False(SwarmGame.CheckAwardChange);
+                SwarmGame.CurrentLevel = 0;
+            });
+        }
+
+        [Fact]
+        public void MissionIsClearedByTheLevelsVictoryCondition()
+        {
+            d.Do(() =>
+            {
+                GameLevel level = SwarmGame.CurrentGameLevel;
+                GameLevelInfo info = level.Info;
+                Assert.Equal(VictoryConditionTypeId.DestroyAllEnemies, info.VictoryConditionType);
+                int alive = level.SwarmManager.BugsAlive;
+                Assert.True(alive > 0);
+                Assert.False(level.IsMissionClear());
+                level.SwarmManager.BugsAlive = 0;
+                Assert.True(level.IsMissionClear());
+
+                info.VictoryConditionType = VictoryConditionTypeId.Unknown;
+                Assert.False(level.IsMissionClear());
+                info.VictoryConditionType = VictoryConditionTypeId.Survive;
+                Assert.False(level.IsMissionClear());
+                SwarmGame.Level14Complete = true;
+                Assert.True(level.IsMissionClear());
+
+                SwarmGame.Level14Complete = false;
+                info.VictoryConditionType = VictoryConditionTypeId.DestroyAllEnemies;
+                level.SwarmManager.BugsAlive = alive;
+                Assert.False(level.IsMissionFailed());
+            });
+        }
+    }
+
+    [Collection("Game")]
+    public class FullGameRuleTests : IClassFixture<PaidBossLevel>
+    {
+        private readonly GameDriver d;
+
+        public FullGameRuleTests(PaidBossLevel level)
+        {
+            d = level.Driver;
+        }
+
+        private delegate void SetCount(ref Scores scores, int count);
+
+        [Fact]
+        public void ComboIsBankedAfterASecondAndAwardedAt50And100Kills()
+        {
+            d.Do(() =>
+            {
+                GameTime none = new GameTime(TimeSpan.Zero, TimeSpan.Zero);
+                SwarmGame.currentLevelScore = 100;
+                SwarmGame.currentLifeScore = 100;
+                SwarmGame.currentComboScore = 30;
+                SwarmGame.currentComboKills = 3;
+                SwarmGame.currentElapsedCombo = 1000;
+                SwarmGame.Map.Update(none);
+                Assert.Equal(100, SwarmGame.currentLevelScore);
+                Assert.Equal(30, SwarmGame.currentComboScore);
+
+                SwarmGame.currentElapsedCombo = 1001;
+                SwarmGame.Map.Update(none);
+                Assert.Equal(190, SwarmGame.currentLevelScore);
+                Assert.Equal(190, SwarmGame.currentLifeScore);
+                Assert.Equal(0, SwarmGame.currentComboScore);
+                Assert.Equal(0, SwarmGame.currentComboKills);
+
+                SwarmGame.currentComboScore = 20;
+                SwarmGame.Map.Update(none);
+                Assert.Equal(210, SwarmGame.currentLevelScore);
+                Assert.Equal(210, SwarmGame.currentLifeScore);
+
+                SwarmGame.currentElapsedCombo = 0;
+                SwarmGame.currentComboKills = 49;
+                SwarmGame.Map.Update(none);
+                Assert.False(SwarmGame.scores.Get50XCombo);
+                SwarmGame.currentComboKills = 50;
+                SwarmGame.Map.Update(none);
+                Assert.True(SwarmGame.scores.Get50XCombo);
+                Assert.False(SwarmGame.scores.Get100XCombo);
+                Assert.True(SwarmGame.CheckAwardChange);
+                Assert.True(SwarmGame.AwardHasChanged[(int)AwardManager.Quota50XCombo]);
+                SwarmGame.currentComboKills = 100;
+                SwarmGame.Map.Update(none);
+                Assert.True(SwarmGame.scores.Get100XCombo);
+                Assert.True(SwarmGame.AwardHasChanged[(int)AwardManager.Quota100XCombo]);
+                SwarmGame.currentComboKills = 0;
+            });
+        }
+
+        [Fact]
+        public void UnlocksAndAwardsComeAtTheirThresholds()
+        {
+            (long score, Func<Scores, bool> unlocked, int award)[] thresholds =
+            {
+                (20000, s => s.ShotgunUnlocked, 2),
+                (50000, s => s.SMGUnlocked, 3),
+                (150000, s => s.SniperUnlocked, 4),
+                (200000, s => s.RocketLauncherUnlocked, 7),
+                (500000, s => s.MiniGunUnlocked, 8),
+                (1000000, s => s.Score1000000Points, 10),
+                (2000000, s => s.HammerHeadUnlocked, 9),
+            };
+            foreach ((long score, Func<Scores, bool> unlocked, int award) in thresholds)
+            {
+                d.Do(() =>
+                {
+                    SwarmGame.scores.TotalHighScore = score - 1001;
+                    SwarmGame.currentLevelScore = 1000;
+                });
+                d.Frames(2);
+                Assert.False(d.Get(() => unlocked(SwarmGame.scores)), "unlocked below " + score);
+                d.Do(() => SwarmGame.currentLevelScore = 1001);
+                Assert.True(d.Until(() => unlocked(SwarmGame.scores)), "locked at " + score);
+                Assert.True(d.Get(() => SwarmGame.AwardHasChanged[award] && SwarmGame.CheckAwardChange));
+            }
+
+            (SetCount set, int below, int at, Func<Scores, bool> unlocked, int award)[] counts =
+            {
+                ((ref Scores s, int n) => s.TotalBugsKilled = n, 9999, 10000, s => s.Kill10000Bugs, 0),
+                ((ref Scores s, int n) => s.TotalBugsJumpedOn = n, 99, 100, s => s.JumpOn100Bugs, 1),
+                ((ref Scores s, int n) => s.LevelsCompleted = n, 16, 17, s => s.CompleteAllLevels, 11),
+            };
+            foreach ((SetCount set, int below, int at, Func<Scores, bool> unlocked, int award) in counts)
+            {
+                d.Do(() => set(ref SwarmGame.scores, below));
+                d.Frames(2);
+                Assert.False(d.Get(() => unlocked(SwarmGame.scores)));
+                d.Do(() => set(ref SwarmGame.scores, at));
+                Assert.True(d.Until(() => unlocked(SwarmGame.scores)));
+                Assert.True(d.Get(() => SwarmGame.AwardHasChanged[award]));
+            }
+
+            Assert.True(d.Get(() => SwarmGame.scores.M4Unlocked));
+            d.Do(() =>
+            {
+                SwarmGame.scores.ExtraLives = 0;
+                SwarmGame.currentLifeScore = 24999;
+            });
+            d.Frames(2);
+            Assert.Equal(0, d.Get(() => SwarmGame.scores.ExtraLives));
+            d.Do(() => SwarmGame.currentLifeScore = 25300);
+            Assert.True(d.Until(() => SwarmGame.scores.ExtraLives == 1));
+            Assert.Equal(0, d.Get(() => SwarmGame.currentLifeScore));
+        }
+
+        [Fact]
+        public void BossLevelIsClearedWhenItsBossesAloneAreDead()
+        {
+            d.Do(() =>
+            {
+                GameLevel level = SwarmGame.CurrentGameLevel;
+                Assert.Equal(VictoryConditionTypeId.DestroyOnlyBoss, level.Info.VictoryConditionType);
+                IList swarms = (IList)typeof(SwarmManager)
+                    .GetField("swarmList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(level.SwarmManager);
+                Assert.False(level.IsMissionClear());
+
+                foreach (EnemySwarm swarm in swarms)
+                {
+                    foreach (SwarmEntity entity in swarm.Entities)
+                    {
+                        entity.IsDead = entity.Type == UnitTypeId.Beetle;
+                    }
+                }
+                Assert.True(level.IsMissionClear());
+
+                foreach (EnemySwarm swarm in swarms)
+                {
+                    foreach (SwarmEntity entity in swarm.Entities)
+                    {
+                        entity.IsDead = false;
+                    }
+                }
+            });
+        }
+    }
+}
