@@ -32,20 +32,16 @@ namespace Swarm.Tests
             }
             Driver.Do(() =>
             {
-                GameScreen menu = top;
-                menu.NextScreen = new LoadingScreen();
-                menu.NextScreen.NextScreen = new FirstStageScreen(level);
-                menu.ExitScreen();
+                top.NextScreen = new LoadingScreen();
+                top.NextScreen.NextScreen = new FirstStageScreen(level);
+                top.ExitScreen();
             });
-            Stage = Driver.WaitForScreen<FirstStageScreen>(180);
-            Assert.NotNull(Stage);
+            Assert.NotNull(Driver.WaitForScreen<FirstStageScreen>(180));
             Driver.Frames(2);
             Driver.Do(() => SwarmGame.PauseGame = true);
         }
 
         public GameDriver Driver { get; private set; }
-
-        public FirstStageScreen Stage { get; private set; }
 
         public void Dispose()
         {
