@@ -89,7 +89,9 @@ namespace SwarmData.Input
             {
                 case ControlPad.A:
                 case ControlPad.Accept:
-                    return IsStrokeButton(Buttons.A) || IsStrokeKey(Keys.Enter);
+                    // Alt+Enter is the window's full-screen key on a PC, not the A button.
+                    return IsStrokeButton(Buttons.A) ||
+                        (IsStrokeKey(Keys.Enter) && !IsPressKey(Keys.LeftAlt) && !IsPressKey(Keys.RightAlt));
                 case ControlPad.B:
                 case ControlPad.Circle:
                     return IsStrokeButton(Buttons.B) || IsStrokeKey(Keys.Back);
