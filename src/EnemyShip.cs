@@ -25,7 +25,7 @@ namespace Swarm
 		/// <summary>
 		/// The beam blends source alpha onto the blend factor times the destination.
 		/// </summary>
-		static readonly BlendState beamBlend = new BlendState { ColorSourceBlend = Blend.SourceAlpha,
+		readonly BlendState beamBlend = new BlendState { ColorSourceBlend = Blend.SourceAlpha,
 			AlphaSourceBlend = Blend.SourceAlpha, ColorDestinationBlend = Blend.BlendFactor, AlphaDestinationBlend = Blend.BlendFactor };
 		const float RotationRate = 1.5f;
 		/// <summary>
