@@ -30,15 +30,28 @@ namespace Swarm.Tests
         /// </summary>
         public GameDriver(bool paid = false, string storage = null)
         {
-            // Earlier games are finalized first (their windows otherwise break this one's drawing),
-            // then SwarmGame's static initializer runs again (TypeInitializer.Invoke does not).
+            // Earlier games are finalized first (their windows otherwise break this one's drawing).
+            // SwarmGame's static fields go back to their defaults (a ResourcesLoaded left true would
+            // let a test start before the loading worker has run) and its static initializer runs
+            // again (TypeInitializer.Invoke does not); the particle systems of the last game's
+            // graphics device are dropped.
             GC.Collect();
             GC.WaitForPendingFinalizers();
+            foreach (FieldInfo field in typeof(SwarmGame).GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (!field.IsLiteral && !field.IsInitOnly)
+                {
+                    field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+                }
+            }
+            typeof(GameParticle).GetField("node", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             IntPtr initializer = typeof(SwarmGame).TypeInitializer.MethodHandle.GetFunctionPointer();
             ((System.Action)Activator.CreateInstance(typeof(System.Action), null, initializer))();
             Guide.SimulateTrialMode = !paid;
             StorageFolder = storage ?? Path.Combine(Path.GetTempPath(), "swarm-tests", Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("SWARM_STORAGE", StorageFolder);
+            // A small window keeps level loading short.
+            Environment.SetEnvironmentVariable("SWARM_WINDOW", "640x360");
 
             using (ManualResetEventSlim started = new ManualResetEventSlim())
             {
@@ -71,16 +84,7 @@ namespace Swarm.Tests
         /// <summary>The screen on top of the screen manager's stack.</summary>
         public GameScreen TopScreen
         {
-            get
-            {
-                return Get(() =>
-                {
-                    List<GameScreen> screens = (List<GameScreen>)typeof(GameScreenManager)
-                        .GetField("screens", BindingFlags.NonPublic | BindingFlags.Instance)
-                        .GetValue(FrameworkCore.ScreenManager);
-                    return screens.Count == 0 ? null : screens[screens.Count - 1];
-                });
-            }
+            get { return Get(TopOfStack); }
         }
 
         /// <summary>Runs <paramref name="action"/> in the game's next frame.</summary>
@@ -161,16 +165,29 @@ namespace Swarm.Tests
             }
         }
 
-        private GameScreen TopOfStack()
+        /// <summary>The screen on top, read inside a game frame.</summary>
+        internal static GameScreen TopOfStack()
         {
-            List<GameScreen> screens = (List<GameScreen>)typeof(GameScreenManager)
-                .GetField("screens", BindingFlags.NonPublic | BindingFlags.Instance)
-                .GetValue(FrameworkCore.ScreenManager);
+            List<GameScreen> screens = Field<List<GameScreen>>(FrameworkCore.ScreenManager, "screens");
             return screens.Count == 0 ? null : screens[screens.Count - 1];
         }
 
+        /// <summary>An instance field of <paramref name="owner"/>, declared by its type or a base type.</summary>
+        internal static T Field<T>(object owner, string name)
+        {
+            for (Type type = owner.GetType(); type != null; type = type.BaseType)
+            {
+                FieldInfo field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance);
+                if (field != null)
+                {
+                    return (T)field.GetValue(owner);
+                }
+            }
+            throw new MissingFieldException(owner.GetType().Name, name);
+        }
+
         /// <summary>The list of keys down that MonoGame's keyboard state is made from.</summary>
-        private static List<Keys> Keyboard()
+        internal static List<Keys> Keyboard()
         {
             return (List<Keys>)typeof(Microsoft.Xna.Framework.Input.Keyboard)
                 .GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);

@@ -9,6 +9,7 @@ using Microsoft.Xna.Framework.Input;
 using SwarmData;
 using SwarmData.Screen;
 using Xunit;
+using static Swarm.Tests.GameDriver;
 
 namespace Swarm.Tests
 {
@@ -25,7 +26,7 @@ namespace Swarm.Tests
                 Assert.True(d.Get(() => SwarmGame.SplashComplete));
                 d.Press(Keys.Enter);
                 int frames = 0;
-                Assert.True(d.Until(() => ++frames > 0 && Top() is MainMenuScreen menu && menu.IsActive));
+                Assert.True(d.Until(() => ++frames > 0 && TopOfStack() is MainMenuScreen menu && menu.IsActive));
                 Assert.InRange(frames, 1, 120);
                 Assert.False(d.Get(() => SwarmGame.IsGamepadSelected));
                 d.Press(Keys.Enter);
@@ -159,7 +160,7 @@ namespace Swarm.Tests
                 Choose(d, 5);
                 d.WaitForScreen<MessageBoxScreen>();
                 d.Press(Keys.Enter);
-                Assert.True(d.Until(() => Top() is BuyScreen));
+                Assert.True(d.Until(() => TopOfStack() is BuyScreen));
                 d.Press(Keys.Enter);
                 Assert.DoesNotContain("Sign-in", console.ToString());
                 BuyScreen buy = d.WaitForScreen<BuyScreen>();
@@ -233,17 +234,6 @@ namespace Swarm.Tests
             {
                 d.Press(key);
             }
-        }
-
-        private static GameScreen Top()
-        {
-            List<GameScreen> screens = Field<List<GameScreen>>(FrameworkCore.ScreenManager, "screens");
-            return screens[screens.Count - 1];
-        }
-
-        private static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
 
         /// <summary>The volume the sound manager has set on an XACT category.</summary>
