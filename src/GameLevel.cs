@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using SwarmData;
 using SwarmData.Collision;
 using SwarmData.Helper;
@@ -133,6 +134,15 @@ namespace Swarm
 
             gameWorld = new GameWorld(info.WorldInLevel);
             nodes.Add(gameWorld);
+            WorldInLevel world = info.WorldInLevel;
+            if (world.CollisionHitModelFile.Length > 0)
+            {
+                // Weapon fire hits the box around the hit model, placed as the world is scaled.
+                CollideBox hitWorld = ModelBox(world.CollisionHitModelFile);
+                hitWorld.Transform(Matrix.CreateScale(world.Scale) * GameWorld.Rotation(world.CollisionHitModelAxis) *
+                    Matrix.CreateTranslation(world.CollisionHitModelPosition));
+                collisionLayerHitWorld.AddCollide(hitWorld);
+            }
             ReportProgress(1, steps);
 
             foreach (GameObjectsInLevel objectsInLevel in info.GameObjectsInLevelList)
@@ -340,6 +350,24 @@ namespace Swarm
             // The constructor laid the objects out before the settings above were known.
             objects.Init();
             return objects;
+        }
+
+        /// <summary>The box around the vertices of a model.</summary>
+        private static CollideBox ModelBox(string modelFile)
+        {
+            List<Vector3> points = new List<Vector3>();
+            foreach (ModelMesh mesh in FrameworkCore.ContentManager.Load<Model>(modelFile).Meshes)
+            {
+                foreach (ModelMeshPart part in mesh.MeshParts)
+                {
+                    int stride = part.VertexBuffer.VertexDeclaration.VertexStride;
+                    Vector3[] positions = new Vector3[part.NumVertices];
+                    part.VertexBuffer.GetData(part.VertexOffset * stride, positions, 0, part.NumVertices, stride);
+                    points.AddRange(positions);
+                }
+            }
+            BoundingBox box = BoundingBox.CreateFromPoints(points);
+            return new CollideBox(box.Min, box.Max);
         }
 
         private static void ReportProgress(int done, int steps)

@@ -160,7 +160,7 @@ namespace Swarm.Tests
         }
 
         [Fact]
-        public void ScopeZoomsSniperOnlyAndHeavyWeaponsDismemberAndDesintegrate()
+        public void ScopeZoomsSniperOnlyShotsMarkTheGroundAndHeavyWeaponsDismemberAndDesintegrate()
         {
             PlayDemo(d =>
             {
@@ -176,6 +176,11 @@ namespace Swarm.Tests
                 Assert.Equal(4f, FieldOfView(d), 1);
                 d.Press(Keys.Z);
                 Assert.Equal(45f, FieldOfView(d), 1);
+                d.Hold(Keys.Down, 40);
+                d.Hold(Keys.LeftControl, 5);
+                Assert.True(d.Until(() => new[] { "decalsBulletHole", "decalsBugSplat" }
+                    .Any(decals => Field<List<Decal>>(SwarmGame.DecalManager, decals).Any(decal => decal.InUse))));
+                d.Hold(Keys.Up, 40);
 
                 ChooseWeapon(d, Keys.E, 1);
                 Assert.Equal(WeaponType.RocketLauncher, d.Get(() => SwarmGame.SinglePlayer.CurrentWeapon.WeaponType));
