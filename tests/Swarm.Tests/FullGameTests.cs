@@ -113,6 +113,35 @@ namespace Swarm.Tests
         }
 
         [Fact]
+        public void TheFullGamesPauseMenuResumesAndLeavesTheLevel()
+        {
+            using (GameDriver d = new GameDriver(paid: true))
+            {
+                StartFullGame(d);
+                StartLevel(d);
+                d.Press(Keys.Escape);
+                d.WaitForScreen<PauseScreen>();
+                Assert.True(SwarmGame.PauseGame);
+                d.Press(Keys.Back);
+                d.WaitForScreen<FirstStageScreen>();
+                Assert.False(SwarmGame.PauseGame);
+
+                d.Press(Keys.Escape);
+                PauseScreen pause = d.WaitForScreen<PauseScreen>();
+                d.Frames(10);
+                for (int i = 0; i < 4; i++)
+                {
+                    d.Press(Keys.Down);
+                }
+                Assert.Equal(4, d.Get(() => Field<int>(pause, "currentFocus")));
+                d.Press(Keys.X);
+                Assert.NotNull(d.WaitForScreen<MainMenuScreen>());
+                Assert.Null(SwarmGame.CurrentGameLevel);
+                Assert.False(SwarmGame.PauseGame);
+            }
+        }
+
+        [Fact]
         public void ProgressAndHighScoresAreSavedAndShownOnTheHighScoreAndAwardsScreens()
         {
             string storage;
