@@ -272,10 +272,8 @@ namespace Swarm.Tests
         /// </summary>
         private static void StartFullGame(GameDriver d)
         {
-            d.WaitForScreen<MainMenuScreen>(30);
-            d.Press(Keys.Enter);
+            d.ToMainMenu();
             Assert.True(d.Until(() => SwarmGame.gameLoaded));
-            d.Frames(55);
         }
 
         /// <summary>

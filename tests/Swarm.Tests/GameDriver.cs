@@ -136,6 +136,25 @@ namespace Swarm.Tests
             return screen;
         }
 
+        /// <summary>Skips the splash and the story and presses Start on the main menu.</summary>
+        public MainMenuScreen ToMainMenu()
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(90);
+            while (!Get(() => SwarmGame.IsGamepadSelected) && DateTime.UtcNow < end)
+            {
+                Press(Keys.Enter);
+            }
+            return WaitMenu();
+        }
+
+        /// <summary>Waits for the main menu and for its entries to fade in.</summary>
+        public MainMenuScreen WaitMenu()
+        {
+            MainMenuScreen menu = WaitForScreen<MainMenuScreen>(30);
+            Frames(60);
+            return menu;
+        }
+
         /// <summary>Holds <paramref name="key"/> down for one frame, then lets it go.</summary>
         public void Press(Keys key)
         {

@@ -25,7 +25,7 @@ namespace Swarm.Tests
         {
             Play(d =>
             {
-                OpenTrialMenu(d);
+                d.ToMainMenu();
                 PressUntil<LoadingScreenTrial>(d, Keys.X);
                 LoadingScreenTrial loading = (LoadingScreenTrial)d.TopScreen;
 
@@ -325,7 +325,7 @@ namespace Swarm.Tests
         {
             Play(d =>
             {
-                OpenTrialMenu(d);
+                d.ToMainMenu();
                 foreach (Keys key in menuKeys)
                 {
                     d.Press(key);
@@ -338,14 +338,6 @@ namespace Swarm.Tests
                 d.WaitForScreen<FirstStageScreen>();
                 play(d);
             });
-        }
-
-        private static void OpenTrialMenu(GameDriver d)
-        {
-            PressUntil<MainMenuScreen>(d, Keys.Enter);
-            MainMenuScreen menu = (MainMenuScreen)d.TopScreen;
-            d.Press(Keys.Enter);
-            d.Until(() => Field<bool>(menu, "startPressedFinished"));
         }
 
         private static void PressUntil<T>(GameDriver d, Keys key) where T : GameScreen

@@ -41,7 +41,7 @@ namespace Swarm.Tests
         {
             using (GameDriver d = new GameDriver())
             {
-                MainMenuScreen menu = ToMainMenu(d);
+                MainMenuScreen menu = d.ToMainMenu();
                 d.Press(Keys.Escape);
                 Assert.NotNull(d.WaitForScreen<MessageBoxScreen>());
                 d.Press(Keys.Back);
@@ -59,7 +59,7 @@ namespace Swarm.Tests
         {
             using (GameDriver d = new GameDriver())
             {
-                ToMainMenu(d);
+                d.ToMainMenu();
                 d.Press(Keys.Left);
                 d.Press(Keys.Right);
                 d.Press(Keys.Left);
@@ -75,7 +75,7 @@ namespace Swarm.Tests
         {
             using (GameDriver d = new GameDriver())
             {
-                ToMainMenu(d);
+                d.ToMainMenu();
                 Choose(d, 2);
                 Assert.NotNull(d.WaitForScreen<OptionsScreen>());
 
@@ -97,7 +97,7 @@ namespace Swarm.Tests
                 Assert.True(d.Get(() => SwarmGame.scores.InvertY));
 
                 d.Press(Keys.Enter);
-                WaitMenu(d);
+                d.WaitMenu();
                 Assert.Equal(6 / 9f, d.Get(() => SwarmGame.scores.MusicLevel));
                 Assert.False(Directory.Exists(d.StorageFolder) &&
                     Directory.GetFiles(d.StorageFolder, "*", SearchOption.AllDirectories).Length > 0);
@@ -109,7 +109,7 @@ namespace Swarm.Tests
         {
             using (GameDriver d = new GameDriver())
             {
-                ToMainMenu(d);
+                d.ToMainMenu();
                 Choose(d, 1);
                 HelpScreen help = d.WaitForScreen<HelpScreen>();
                 for (int i = 0; i < 6; i++)
@@ -118,12 +118,12 @@ namespace Swarm.Tests
                 }
                 Assert.Equal(4, d.Get(() => Field<int>(help, "numPicture")));
                 d.Press(Keys.Enter);
-                WaitMenu(d);
+                d.WaitMenu();
 
                 Choose(d, 3);
                 Assert.NotNull(d.WaitForScreen<Credits>());
                 d.Press(Keys.Enter);
-                Assert.NotNull(WaitMenu(d));
+                Assert.NotNull(d.WaitMenu());
             }
         }
 
@@ -133,7 +133,7 @@ namespace Swarm.Tests
             using (GameDriver d = new GameDriver())
             using (ConsoleCapture console = new ConsoleCapture())
             {
-                MainMenuScreen menu = ToMainMenu(d);
+                MainMenuScreen menu = d.ToMainMenu();
                 Choose(d, 4);
                 MessageBoxScreen box = d.WaitForScreen<MessageBoxScreen>();
                 Assert.Contains("unauthorized", d.Get(() => Field<string>(box, "message")));
@@ -156,7 +156,7 @@ namespace Swarm.Tests
             using (GameDriver d = new GameDriver())
             using (ConsoleCapture console = new ConsoleCapture())
             {
-                ToMainMenu(d);
+                d.ToMainMenu();
                 Choose(d, 5);
                 d.WaitForScreen<MessageBoxScreen>();
                 d.Press(Keys.Enter);
@@ -179,7 +179,7 @@ namespace Swarm.Tests
         {
             using (GameDriver d = new GameDriver())
             {
-                ToMainMenu(d);
+                d.ToMainMenu();
                 d.Do(() => SwarmGame.ReturnToTrialOverScreen(null, EventArgs.Empty));
                 TrialEndedScreen ended = d.WaitForScreen<TrialEndedScreen>();
                 Assert.NotNull(ended);
@@ -197,25 +197,6 @@ namespace Swarm.Tests
                 d.Press(Keys.Back);
                 Assert.True(SpinWait.SpinUntil(() => !d.IsRunning, TimeSpan.FromSeconds(30)));
             }
-        }
-
-        /// <summary>Skips the splash and the story and presses Start on the main menu.</summary>
-        private static MainMenuScreen ToMainMenu(GameDriver d)
-        {
-            DateTime end = DateTime.UtcNow.AddSeconds(90);
-            while (!d.Get(() => SwarmGame.IsGamepadSelected) && DateTime.UtcNow < end)
-            {
-                d.Press(Keys.Enter);
-            }
-            return WaitMenu(d);
-        }
-
-        /// <summary>Waits for the main menu and for its entries to fade in.</summary>
-        private static MainMenuScreen WaitMenu(GameDriver d)
-        {
-            MainMenuScreen menu = d.WaitForScreen<MainMenuScreen>(30);
-            d.Frames(60);
-            return menu;
         }
 
         /// <summary>Moves the main menu's focus from the first entry to <paramref name="entry"/> and selects it.</summary>
