@@ -86,9 +86,11 @@ namespace Swarm
         {
 
             this.threadAI = new Thread(new ThreadStart(this.StartAIThread));
+            this.threadAI.IsBackground = true;
             this.threadAI.Start();
 
             this.threadAnimation = new Thread(new ThreadStart(this.StartAnimationThread));
+            this.threadAnimation.IsBackground = true;
             this.threadAnimation.Start();
 
             base.Initialize();

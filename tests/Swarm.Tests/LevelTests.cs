@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using SwarmData;
@@ -34,6 +35,9 @@ namespace Swarm.Tests
                 Assert.True(d.Until(() => Field<bool>(loading, "loadNextScreenGraphicsContent"), 120));
                 Assert.True(d.Get(() => Field<Sprite2DObject>(loading, "spriteObjPressToContinue").Visible));
                 Assert.False(d.Get(() => Field<Sprite2DObject>(loading, "spriteObjNowLoading").Visible));
+                // The bug threads wait here for the level to start; closing the window now must still end the process.
+                SwarmManager bugs = d.Get(() => SwarmGame.CurrentGameLevel.SwarmManager);
+                Assert.True(Field<Thread>(bugs, "threadAI").IsBackground && Field<Thread>(bugs, "threadAnimation").IsBackground);
 
                 d.Do(() => Keyboard().Add(Keys.LeftAlt));
                 d.Press(Keys.Enter);
