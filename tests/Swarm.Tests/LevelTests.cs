@@ -61,6 +61,14 @@ namespace Swarm.Tests
         {
             PlayDemo(d =>
             {
+                // A building of Content/Data/Stage/FirstStage.raw stands left of the spawn point (x -400..-300,
+                // z -50..50): strafing into it stops the player at its face.
+                d.Do(() => Keyboard().Add(Keys.LeftShift));
+                d.Hold(Keys.A, 150);
+                d.Do(() => Keyboard().Remove(Keys.LeftShift));
+                Assert.InRange(d.Get(() => SwarmGame.PlayerPosition.X), -300f, -270f);
+                d.Hold(Keys.D, 10);
+
                 Vector3 start = d.Get(() => SwarmGame.PlayerPosition);
                 Vector3 eye = d.Get(() => FrameworkCore.CurrentCamera.FirstCamera.Position);
 
