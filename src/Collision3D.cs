@@ -376,9 +376,9 @@ namespace Swarm
 
             sphere.Center = position;
             sphere.Radius = radius;
-            for (int i = x - 1; i < x + 1; i++)
+            for (int i = Math.Max(0, x - 1); i < x + 1; i++)
             {
-                for (int j = z - 1; j < z + 1; j++)
+                for (int j = Math.Max(0, z - 1); j < z + 1; j++)
                 {
                     for (int k = 0; k < arrayObjects[i, j].Objects.Count; k++)
                     {
@@ -554,9 +554,9 @@ namespace Swarm
             int a = (int)pos.X;
             int b = (int)pos.Z;
 
-            for (int i = a - 1; i < a + 1; i++)
+            for (int i = a - 1; i < a + 2; i++)
             {
-                for (int j = b - 1; j < b + 1; j++)
+                for (int j = b - 1; j < b + 2; j++)
                 {
                     if(i >= 0 && i <= 59 &&
                        j >= 0 && j <= 59)
@@ -588,9 +588,9 @@ namespace Swarm
             int a = (int)pos.X;
             int b = (int)pos.Z;
 
-            for (int i = a - 1; i < a + 1; i++)
+            for (int i = a - 1; i < a + 2; i++)
             {
-                for (int j = b - 1; j < b + 1; j++)
+                for (int j = b - 1; j < b + 2; j++)
                 {
                     // make sure inside bounds
                     if(i >= 0 && i <= 59 &&

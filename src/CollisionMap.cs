@@ -211,7 +211,7 @@ namespace Swarm
                 if (!isL)
                 {
                     normal++;
-                    rect[0] = new Rectangle(iWest, iSouth, iEast - iWest, iSouth - iNorth);
+                    rect[0] = new Rectangle(iWest, iNorth, iEast - iWest, iSouth - iNorth);
                     rect[1] = default(Rectangle);
                     return rect;
                 }

@@ -99,9 +99,8 @@ namespace Swarm
 			if (Rotation > 2 * (float)Math.PI)
 			{ Rotation -= 2 * (float)Math.PI; }
 
-			// Converts the frame time from milliseconds to seconds, for example 16 ms becomes
-			// 0.016.
-			float elapsed = (float)gameTime.ElapsedGameTime.Milliseconds / 1000.0f;
+			// The frame time in seconds, for example 16 ms becomes 0.016.
+			float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
 
 			// The sound source is placed at ground height under the ship.
 			emitter.Position = new Vector3(Position.X, 0, Position.Z);
@@ -120,15 +119,18 @@ namespace Swarm
 			}
 			else
 			{
-				// Calculate the new orientation.
+				// Calculate the new orientation: Wander turns the ship's heading, and the yaw
+				// step of this frame is the change.
+				float heading = -(float)Math.Atan2(Direction.Z, Direction.X);
+				orientation.X = heading;
 				Wander(Position, ref wanderDirection, ref orientation.X, .01f);
+				orientation.X = WrapAngle(orientation.X - heading);
 
 				// Flip orientation if upside down.
 				if (Up.Y < 0)
 				{
-					// orientation starts at zero each frame, so Wander returns only this frame's
-					// yaw step, and the sign is reversed so an inverted ship turns the same way on
-					// screen.
+					// orientation.X holds only this frame's yaw step, and the sign is reversed so
+					// an inverted ship turns the same way on screen.
 					orientation.X = -orientation.X;
 				}
 

@@ -324,7 +324,7 @@ namespace Swarm
                         spawnPosition.Y = -300;
                     }
 
-                    goodSpawnPosition = SwarmGame.Buildings.CollisionTest(spawnPosition, entity.CollisionRadius);
+                    goodSpawnPosition = SwarmGame.Buildings.CollisionTest(spawnPosition, CollisionRadius * Scale.Y);
                     if (Vector3.Distance(spawnPosition, Vector3.Zero) < 150)
                     {
                         goodSpawnPosition = false;
@@ -383,7 +383,7 @@ namespace Swarm
                 Entities.Add(entity);
 
                 frame++;
-                if (frame == NumWalkingAnimations - 1)
+                if (frame == NumWalkingAnimations)
                 {
                     frame = 0;
                 }
@@ -645,6 +645,7 @@ namespace Swarm
         {
            
             int numDrawn = 0;
+            int drawnInCycle;
             for (int i = 0; i < Entities.Count; i++)
             {
                 Entities[i].drawnThisCycle = false;
@@ -652,8 +653,9 @@ namespace Swarm
 
             do
             {
-                numDrawn += CycleThroughAnimations(renderTracer);
-            } while (numDrawn < Entities.Count && SwarmGame.PauseGame == false && SwarmGame.PauseGame2 == false);
+                drawnInCycle = CycleThroughAnimations(renderTracer);
+                numDrawn += drawnInCycle;
+            } while (drawnInCycle > 0 && numDrawn < Entities.Count && SwarmGame.PauseGame == false && SwarmGame.PauseGame2 == false);
 
             Dismemberment.Draw(renderTracer);
             Desintigration.Draw(renderTracer);

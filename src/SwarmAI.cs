@@ -783,8 +783,11 @@ namespace Swarm
                     velocity.Y = 0.05f;
 
                     // override walking animation
-                    framenumber = 0;
-                    animation = SwarmEntityState.Walk;
+                    if (animation != SwarmEntityState.Walk)
+                    {
+                        framenumber = 0;
+                        animation = SwarmEntityState.Walk;
+                    }
                 }
                 else if (canClimb == true && testIntersect < collisionRadius)
                 {
@@ -996,8 +999,8 @@ namespace Swarm
                 return;
             }
 
-            // point towards player
-            rotation.Y = TurnToFace(position, playerPosition, rotation.Y, 0.003f * elapsedTime * SwarmData.Helper.HelperMath.RandomNormal());
+            // point away from player
+            rotation.Y = TurnToFace(position, 2 * position - playerPosition, rotation.Y, 0.003f * elapsedTime * SwarmData.Helper.HelperMath.RandomNormal());
 
             //affect our velocity by adding a change in the direction we are facing
             Vector3 direction = Vector3.Normalize(orientation.Forward);
@@ -1143,7 +1146,7 @@ namespace Swarm
             playerDistance = Vector3.Distance(new Vector3(position.X, 0.0f, position.Z), playerPosition);
 
             // retreat
-            if (playerDistance < 100.0f || playerDistance > 250.0f && wormStrike != WormStrike.Retreating )
+            if ((playerDistance < 100.0f || playerDistance > 250.0f) && wormStrike != WormStrike.Retreating )
             {
                 strikes = 0;
                 framenumber = 0;
@@ -1221,6 +1224,8 @@ namespace Swarm
                     }
                     else
                     {
+                        SwarmGame.WormAttacking = false;
+                        wormAttacking = false;
                         thinking = Thinking.Wandering;
                     }
                     break;
@@ -1630,13 +1635,13 @@ namespace Swarm
                 else if (climbingNormal.X < -tolerance)
                     climbingNormal.X = -1;
                 else
-                    climbingNormal.Y = 0;
+                    climbingNormal.X = 0;
                 if (climbingNormal.Z > tolerance)
                     climbingNormal.Z = 1;
                 else if (climbingNormal.Z < -tolerance)
                     climbingNormal.Z = -1;
                 else
-                    climbingNormal.Y = 0;
+                    climbingNormal.Z = 0;
                 if (climbingNormal.X == 0 && climbingNormal.Z == 0)
                     climbingNormal.Y = 1;
                 else

@@ -30,9 +30,10 @@ namespace Swarm
         {
             
 
-            int groupx = (int)Math.Floor(node.Position.X / 100) +30;
+            Vector3 group = ConvertPoints(node.Position);
+            int groupx = (int)group.X;
             int groupy = 0;
-            int groupz = (int)Math.Floor(node.Position.Z / 100) + 30;
+            int groupz = (int)group.Z;
 
             node.LastGroupX = groupx;
             node.LastGroupY = groupy;
@@ -48,9 +49,10 @@ namespace Swarm
         {
 
 
-            int groupx = (int)Math.Floor(node.Position.X / 100) + 30;
+            Vector3 group = ConvertPoints(node.Position);
+            int groupx = (int)group.X;
             int groupy = 0;
-            int groupz = (int)Math.Floor(node.Position.Z / 100) + 30;
+            int groupz = (int)group.Z;
 
             lock (arrayGroups)
             {
@@ -191,12 +193,21 @@ namespace Swarm
             }
           
             int i;
-            int max = arrayGroups[groupx, groupy, groupz].listMounds.Count;
-            for (i = 0; i < max; i++)
+            lock (arrayGroups)
             {
-                if (Vector3.Distance(arrayGroups[groupx, groupy, groupz].listMounds[i].Position, pos) < 35)
+                for (int x = Math.Max(0, groupx - 1); x <= Math.Min(59, groupx + 1); x++)
                 {
-                    return true;
+                    for (int z = Math.Max(0, groupz - 1); z <= Math.Min(59, groupz + 1); z++)
+                    {
+                        int max = arrayGroups[x, groupy, z].listMounds.Count;
+                        for (i = 0; i < max; i++)
+                        {
+                            if (Vector3.Distance(arrayGroups[x, groupy, z].listMounds[i].Position, pos) < 35)
+                            {
+                                return true;
+                            }
+                        }
+                    }
                 }
             }
             return false;
@@ -209,10 +220,11 @@ namespace Swarm
             int xgroup = (int)pos.X;
             int zgroup = (int)pos.Z;
             
-            for (int x = Math.Max(0, xgroup - 1); x < xgroup + 1; x++)
+            for (int x = Math.Max(0, xgroup - 1); x <= Math.Min(59, xgroup + 1); x++)
             {
-                for (int z = Math.Max(0, zgroup - 1); z < zgroup + 1; z++)
+                for (int z = Math.Max(0, zgroup - 1); z <= Math.Min(59, zgroup + 1); z++)
                 {
+                    lock (arrayGroups)
                     for (int i = 0; i < arrayGroups[x, 0, z].listSwarm.Count; i++)
                     {
                         try

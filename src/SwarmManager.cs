@@ -612,6 +612,7 @@ namespace Swarm
 
         public void ProcessExplosion(Vector3 pos, float energy, int type)
         {
+            float explosionEnergy = energy;
 
             int xtile = (int)(Math.Round((double)(pos.X / 100f)) + 30);
 
@@ -623,7 +624,7 @@ namespace Swarm
                 {
                     if (i < 0 || i > 59 || j < 0 || j > 59)
                     {
-                        break;
+                        continue;
                     }
 
                     for (int k = 0; k < SwarmGame.CurrentGameLevel.SwarmManager.swarmGroups.arrayGroups[i,0,j].listSwarm.Count; k++)
@@ -635,38 +636,38 @@ namespace Swarm
                             entity = SwarmGame.CurrentGameLevel.SwarmManager.swarmGroups.arrayGroups[i, 0, j].listSwarm[k];
                         }
                         ent = entity.IsDead;
+                        energy = explosionEnergy;
 
                         if (!entity.Dimembered && !entity.Desintigrated)
                         {
                             if (entity.Type == UnitTypeId.Worm && entity.Position.Y >= -20f && type == 3)
                             {
-                                entity.IsDead = true;
                                 entity.DeathBy = 3;
                                 energy = 100000;
                             }
                             //distance from bug 
                             float dist = Vector3.Distance(entity.Position, pos);
-                            if (type == 1 && (dist < 50.0f && this.Position.Y > -20f))
+                            if (type == 1 && (dist < 50.0f && entity.Position.Y > -20f))
                             {
                                 energy = 5;
                             }
 
-                            if (type == 2 && (dist < 200.0f && this.Position.Y > -20f))
+                            if (type == 2 && (dist < 200.0f && entity.Position.Y > -20f))
                             {
                                 energy = 1000;
                             }
 
-                            if (type == 1 && (dist < 200.0f && this.Position.Y > -20f && entity.Type == UnitTypeId.Worm))
+                            if (type == 1 && (dist < 200.0f && entity.Position.Y > -20f && entity.Type == UnitTypeId.Worm))
                             {
                                 energy = 1000;
                             }
-                            if (type == 2 && (dist < 200.0f && this.Position.Y > -20f && entity.Type == UnitTypeId.Worm))
+                            if (type == 2 && (dist < 200.0f && entity.Position.Y > -20f && entity.Type == UnitTypeId.Worm))
                             {
                                 energy = 100000;
                             }
 
                             //Bomb
-                            if (dist < (energy * 10.0f) && !ent && this.Position.Y > -20f)
+                            if (dist < (energy * 10.0f) && !ent && entity.Position.Y > -20f)
                             {
                                 if (!entity.IsDead)
                                 {
@@ -1164,7 +1165,7 @@ namespace Swarm
                 {
                     if (i < 0 || i > 59 || j < 0 || j > 59)
                     {
-                        break;
+                        continue;
                     }
 
                     for (int k = 0; k < SwarmGame.CurrentGameLevel.SwarmManager.swarmGroups.arrayGroups[i, 0, j].listSwarm.Count; k++)
@@ -1296,6 +1297,12 @@ namespace Swarm
 
         private void ProcessStillState(ref SwarmEntity entity, int numAnimations, float timePerFrame, float elapsedTime)
         {
+            entity.TimeInState += elapsedTime;
+            if ((int)(entity.TimeInState / (timePerFrame / entity.AnimationFactor)) == 0)
+            {
+                return;
+            }
+            entity.TimeInState = 0;
             if (entity.AnimationFrame + 1 > numAnimations - 1)
             {
                 entity.AnimationFrame = 0;

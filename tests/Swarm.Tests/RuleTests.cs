@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
+using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using SwarmData;
@@ -196,6 +198,143 @@ namespace Swarm.Tests
                 info.VictoryConditionType = VictoryConditionTypeId.DestroyAllEnemies;
                 level.SwarmManager.BugsAlive = alive;
                 Assert.False(level.IsMissionFailed());
+            });
+        }
+
+        private static SwarmEntity Bug(UnitTypeId type, float x, float y, float z)
+        {
+            return new SwarmEntity { Type = type, Position = new Vector3(x, y, z) };
+        }
+
+        [Fact]
+        public void SwarmGridSeesNeighbourCellsAndKeepsBugsAndMoundsOffTheMapInIt()
+        {
+            d.Do(() =>
+            {
+                SwarmGroups groups = new SwarmGroups();
+                SwarmEntity worm = Bug(UnitTypeId.Worm, 120, 0, 50);
+                worm.Rotation.Y = MathHelper.PiOver2;
+                groups.AddNode(worm);
+                Assert.True(groups.CollisionTestWorm(new Vector3(50, 0, 50), 40f));
+                Assert.False(groups.CollisionTestWorm(new Vector3(50, 0, 150), 40f));
+
+                groups.AddNode(Bug(UnitTypeId.Ant, 3500, 0, 0));
+                Assert.Single(groups.arrayGroups[59, 0, 30].listSwarm);
+                groups.AddNode(new DirtMound { Position = new Vector3(-3500, 0, 0) });
+                Assert.True(groups.CheckPlayerCollisions(new Vector3(-3490, 0, 0)));
+                groups.AddNode(new DirtMound { Position = new Vector3(110, 0, 50) });
+                Assert.True(groups.CheckPlayerCollisions(new Vector3(90, 0, 50)));
+                Assert.False(groups.CheckPlayerCollisions(new Vector3(50, 0, 50)));
+            });
+        }
+
+        [Fact]
+        public void ExplosionsJudgeEachBugByItsOwnDistanceAndDepthAndCountWormKills()
+        {
+            d.Do(() =>
+            {
+                SwarmManager manager = SwarmGame.CurrentGameLevel.SwarmManager;
+                SwarmGroups levelGroups = manager.swarmGroups;
+                int killed = SwarmGame.scores.TotalBugsKilled;
+                try
+                {
+                    manager.swarmGroups = new SwarmGroups();
+                    SwarmEntity worm = Bug(UnitTypeId.Worm, -150, 0, 0);
+                    SwarmEntity ant = Bug(UnitTypeId.Ant, 150, 0, 0);
+                    manager.swarmGroups.AddNode(worm);
+                    manager.swarmGroups.AddNode(ant);
+                    manager.ProcessExplosion(Vector3.Zero, 1f, 1);
+                    Assert.True(worm.IsDead);
+                    Assert.False(ant.IsDead);
+
+                    manager.swarmGroups = new SwarmGroups();
+                    SwarmEntity underground = Bug(UnitTypeId.Ant, 0, -100, 30);
+                    SwarmEntity above = Bug(UnitTypeId.Ant, 0, 0, -30);
+                    manager.swarmGroups.AddNode(underground);
+                    manager.swarmGroups.AddNode(above);
+                    manager.ProcessExplosion(Vector3.Zero, 1f, 2);
+                    Assert.False(underground.IsDead);
+                    Assert.True(above.IsDead);
+
+                    manager.swarmGroups = new SwarmGroups();
+                    worm = Bug(UnitTypeId.Worm, 30, 0, 0);
+                    manager.swarmGroups.AddNode(worm);
+                    int before = SwarmGame.scores.TotalBugsKilled;
+                    manager.ProcessExplosion(Vector3.Zero, 1f, 3);
+                    Assert.True(worm.IsDead);
+                    Assert.Equal(before + 1, SwarmGame.scores.TotalBugsKilled);
+                }
+                finally
+                {
+                    manager.swarmGroups = levelGroups;
+                    SwarmGame.scores.TotalBugsKilled = killed;
+                    SwarmGame.currentComboKills = 0;
+                    SwarmGame.currentComboScore = 0;
+                }
+            });
+        }
+
+        [Fact]
+        public void BuildingTestsReachTheNextCellAndStopAtTheGridsEdge()
+        {
+            d.Do(() =>
+            {
+                Collision3D buildings = SwarmGame.Buildings;
+                Vector3 repel;
+                Assert.False(buildings.CollisionTest(new Vector3(-405, 10, 0), 10f));
+                Assert.False(buildings.CollisionTest(new Vector3(-405, 10, 0), 10f, out repel));
+                Assert.True(buildings.CollisionTest(new Vector3(-420, 10, 0), 10f));
+
+                Matrix orientation = Matrix.Identity;
+                Assert.False(buildings.GetSurfaceNormal(false, ref orientation, new Vector3(-2990, 10, 0), 10f,
+                    out Vector3 normal, out Vector3 ul, out Vector3 br, out float distance));
+            });
+        }
+
+        [Fact]
+        public void SwarmSpreadsItsWalkingFramesAndDrawingEndsWhenNoBugCanBeDrawn()
+        {
+            d.Do(() =>
+            {
+                GameSwarmSpec spec = (GameSwarmSpec)GameDataSpecManager.Load("Data/Ant.xml", typeof(GameSwarmSpec));
+                EnemySwarm swarm = new EnemySwarm(ref spec);
+                swarm.NumSwarm = 3;
+                swarm.Scale = Vector3.One;
+                swarm.SpawnRadius = 100;
+                swarm.Position = new Vector3(0, 0, 1000);
+                swarm.Initialize();
+                Assert.Equal(new[] { 1, 0, 1 }, swarm.Entities.Select(bug => bug.AnimationFrame));
+
+                // No climbing models: a pass of the draw loop counts none of these bugs.
+                foreach (SwarmEntity bug in swarm.Entities)
+                {
+                    bug.AnimationState = SwarmEntityState.ClimbUp;
+                }
+                SwarmGame.PauseGame = false;
+                bool ended = Task.Run(() => swarm.OnDraw2(FrameworkCore.RenderContext.renderTracer)).Wait(5000);
+                SwarmGame.PauseGame = true;
+                Assert.True(ended);
+            });
+        }
+
+        [Fact]
+        public void EnemyShipTurnsToTheCentreAndHoldsItsHeading()
+        {
+            d.Do(() =>
+            {
+                EnemyShip ship = SwarmGame.CurrentGameLevel.EnemyShip;
+                ship.Reset();
+                ship.Position = new Vector3(31000, 2000, 1000);
+                GameTime frame = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16));
+                for (int i = 0; i < 34; i++)
+                {
+                    ship.Update(frame);
+                    if (i >= 30)
+                    {
+                        Assert.True(ship.Direction.X < -0.99f, "heading " + ship.Direction);
+                    }
+                }
+                ship.Reset();
             });
         }
     }
