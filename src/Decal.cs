@@ -44,6 +44,7 @@ namespace Swarm
 
 		public Decal(DecalType type)
 		{
+			this.Type = type;
 			if (type == DecalType.BugSplat)
 			{
 				this.DripPositions = new Vector3[3];

@@ -18,6 +18,7 @@ namespace Swarm
         private List<GameObject> entities = new List<GameObject>();
         private GameObjectsSpec gameObjectsSpec;
         private Matrix[] instanceTransforms;
+        private RefMatrix drawTransforms = new RefMatrix();
         private GameTime currentGameTime = new GameTime();
         private List<int> NumInFrame = new List<int>();
         private int renderEveryX;
@@ -388,6 +389,10 @@ namespace Swarm
                             }
                         }
                     }
+
+                    drawTransforms.instanceTransforms.Clear();
+                    drawTransforms.instanceTransforms.AddRange(instanceTransforms);
+                    instancedModel[i].DrawInstances(ref drawTransforms, renderTracer.View, renderTracer.Projection);
                 }
             }
 

@@ -374,6 +374,7 @@ namespace Swarm
             }
             else
             {
+                lastLives = SwarmGame.scores.ExtraLives;
                 textMessageLives.Text = "";
             }
 
@@ -389,6 +390,7 @@ namespace Swarm
             }
             else
             {
+                lastGreenCows = SwarmGame.GreenCows;
                 textMessageGreenCow.Text = "";
             }
 
@@ -404,6 +406,7 @@ namespace Swarm
             }
             else
             {
+                lastShield = SwarmGame.Shields;
                 textMessageShield.Text = "";
             }
 
@@ -420,6 +423,7 @@ namespace Swarm
             }
             else
             {
+                lastTickTocks = SwarmGame.TickTocks;
                 textMessageTickTock.Text = "";
             }
 

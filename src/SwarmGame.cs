@@ -742,7 +742,7 @@ namespace Swarm
         {
             threadWorker.Name = "Worker Thread";
 
-            bugSplat = new BugSplat();
+            BugSplat splat = new BugSplat();
             map = new Map();
             health = new Health();
             reticles = new ReticleScreen();
@@ -751,7 +751,8 @@ namespace Swarm
             BuildingsPhysics = new Collision3D(2);
             BuildingsAI = new Collision3D(3);
 
-            bugSplat.LoadContent();
+            splat.LoadContent();
+            bugSplat = splat;
             map.LoadContent();
             health.LoadContent();
             reticles.LoadContent();

@@ -125,6 +125,7 @@ namespace Swarm
                 FrameworkCore.TextManager.AddText(textMessageItem);
                 textControlsItem = new TextItem(messageFont, controls, 0, 0,
                     Microsoft.Xna.Framework.Color.White);
+                FrameworkCore.TextManager.AddText(textControlsItem);
 
             weaponDesc[0]="           BugSpray     \n\n  Pretty much useless...? ";
             weaponDesc[1]="         M4 Carbine     \n\n       Your standard    \n       assault rifle.   \n    You know the drill  ";

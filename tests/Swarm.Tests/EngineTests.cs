@@ -188,6 +188,13 @@ namespace Swarm.Tests
                 transforms.instanceTransforms.Add(Matrix.CreateTranslation(0f, 0f, -10f));
                 Texture2D normalMap = content.Load<Texture2D>("textures/decals/smokesplat_norm");
                 crate.DrawInstances(ref transforms, ref normalMap, Matrix.Identity, Matrix.CreatePerspectiveFieldOfView(1f, 1f, 1f, 100f));
+                GameObjectsSpec spec = (GameObjectsSpec)GameDataSpecManager.Load("Data/Objects/Crate.xml", typeof(GameObjectsSpec));
+                GameObjects crates = new GameObjects(ref spec) { EndPosX = 1, EndPosY = 1 };
+                crates.Init();
+                GraphicsDevice device = FrameworkCore.Game.GraphicsDevice;
+                long draws = device.Metrics.DrawCount;
+                crates.Draw(new SwarmData.Render.RenderTracer { Device = device, Projection = Matrix.CreatePerspectiveFieldOfView(1f, 1f, 1f, 100f) });
+                Assert.True(device.Metrics.DrawCount > draws);
 
                 Model weapon = content.Load<Model>("models/weapons/m4");
                 foreach (Effect effect in weapon.Meshes.SelectMany(mesh => mesh.Effects))

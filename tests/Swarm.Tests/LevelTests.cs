@@ -146,6 +146,7 @@ namespace Swarm.Tests
                 d.Press(Keys.Tab);
                 WeaponSelector wheel = d.WaitForScreen<WeaponSelector>();
                 Assert.True(d.Get(() => SwarmGame.PauseGame));
+                Assert.True(d.Get(() => Field<List<TextItem>>(FrameworkCore.TextManager, "items").Contains(Field<TextItem>(wheel, "textControlsItem"))));
 
                 d.Press(Keys.E);
                 Assert.True(d.Until(() => Field<TextItem>(wheel, "textMessageItem").Text.Contains("Locked")));
@@ -192,6 +193,10 @@ namespace Swarm.Tests
                 d.Hold(Keys.LeftControl, 5);
                 Assert.True(d.Until(() => new[] { "decalsBulletHole", "decalsBugSplat" }
                     .Any(decals => Field<List<Decal>>(SwarmGame.DecalManager, decals).Any(decal => decal.InUse))));
+                Decal splat = new Decal(DecalType.BugSplat);
+                splat.DripRate[0] = 1f;
+                splat.Clear();
+                Assert.Equal(0f, splat.DripRate[0]);
                 d.Hold(Keys.Up, 40);
 
                 ChooseWeapon(d, Keys.E, 1);
@@ -251,6 +256,18 @@ namespace Swarm.Tests
                 d.Press(Keys.T);
                 Assert.True(d.Get(() => SwarmGame.TickTockActive));
                 Assert.Equal(0, d.Get(() => SwarmGame.TickTocks));
+
+                // A count that drops to one and comes back is shown again.
+                foreach (string count in new[] { "GreenCow", "Shield", "TickTock" })
+                {
+                    PropertyInfo property = typeof(SwarmGame).GetProperty(count + "s");
+                    TextItem text = d.Get(() => Field<TextItem>(SwarmGame.Map, "textMessage" + count));
+                    foreach (int value in new[] { 2, 1, 2 })
+                    {
+                        d.Do(() => property.SetValue(null, value));
+                        Assert.True(d.Until(() => text.Text == (value > 1 ? "X2" : "")), count + " " + value);
+                    }
+                }
             });
         }
 

@@ -119,6 +119,11 @@ namespace Swarm.Tests
                 int life = player.Life;
                 TextItem pickup = (TextItem)typeof(BaseStageScreen)
                     .GetField("textPickup", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SwarmGame.CurrentStage);
+                TextItem lives = (TextItem)typeof(Map)
+                    .GetField("textMessageLives", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(SwarmGame.Map);
+                SwarmGame.scores.ExtraLives = 2;
+                SwarmGame.Map.Update(Elapsed(0));
+                Assert.Equal("X 2", lives.Text);
 
                 SwarmGame.scores.ExtraLives = 1;
                 health.healthLevel = 1f;
@@ -129,6 +134,12 @@ namespace Swarm.Tests
                 Assert.False(health.IsDead);
                 Assert.Equal("USED A LIFE!", pickup.Text);
                 Assert.False(SwarmGame.CurrentGameLevel.IsMissionFailed());
+                SwarmGame.Map.Update(Elapsed(0));
+                Assert.Equal("", lives.Text);
+                SwarmGame.scores.ExtraLives = 2;
+                SwarmGame.Map.Update(Elapsed(0));
+                Assert.Equal("X 2", lives.Text);
+                SwarmGame.scores.ExtraLives = 0;
 
                 health.Update(Elapsed(600));
                 health.AdjustHealth(-40f, true);
