@@ -689,29 +689,29 @@ namespace Swarm
                         }
                         else if (j == 1 && decalsBugSplat[i].VerticesPosDrip2b[0].Y > 3.3f && decalsBugSplat[i].VerticesDrip1b[0].Normal.Y < 0.1f)
                         {
-                            decalsBugSplat[i].VerticesPosDrip1b[0].Y -= decalsBugSplat[i].DripRate[1];
-                            decalsBugSplat[i].VerticesPosDrip1b[4].Y -= decalsBugSplat[i].DripRate[1];
-                            decalsBugSplat[i].VerticesPosDrip1b[5].Y -= decalsBugSplat[i].DripRate[1];
+                            decalsBugSplat[i].VerticesPosDrip1b[0].Y -= time * decalsBugSplat[i].DripRate[1];
+                            decalsBugSplat[i].VerticesPosDrip1b[4].Y -= time * decalsBugSplat[i].DripRate[1];
+                            decalsBugSplat[i].VerticesPosDrip1b[5].Y -= time * decalsBugSplat[i].DripRate[1];
 
-                            decalsBugSplat[i].VerticesPosDrip2b[0].Y -= decalsBugSplat[i].DripRate[1];
-                            decalsBugSplat[i].VerticesPosDrip2b[1].Y -= decalsBugSplat[i].DripRate[1];
-                            decalsBugSplat[i].VerticesPosDrip2b[2].Y -= decalsBugSplat[i].DripRate[1];
-                            decalsBugSplat[i].VerticesPosDrip2b[3].Y -= decalsBugSplat[i].DripRate[1];
-                            decalsBugSplat[i].VerticesPosDrip2b[4].Y -= decalsBugSplat[i].DripRate[1];
-                            decalsBugSplat[i].VerticesPosDrip2b[5].Y -= decalsBugSplat[i].DripRate[1];
+                            decalsBugSplat[i].VerticesPosDrip2b[0].Y -= time * decalsBugSplat[i].DripRate[1];
+                            decalsBugSplat[i].VerticesPosDrip2b[1].Y -= time * decalsBugSplat[i].DripRate[1];
+                            decalsBugSplat[i].VerticesPosDrip2b[2].Y -= time * decalsBugSplat[i].DripRate[1];
+                            decalsBugSplat[i].VerticesPosDrip2b[3].Y -= time * decalsBugSplat[i].DripRate[1];
+                            decalsBugSplat[i].VerticesPosDrip2b[4].Y -= time * decalsBugSplat[i].DripRate[1];
+                            decalsBugSplat[i].VerticesPosDrip2b[5].Y -= time * decalsBugSplat[i].DripRate[1];
                         }
                         else if (j == 2 && decalsBugSplat[i].VerticesPosDrip2c[0].Y > 3.2f && decalsBugSplat[i].VerticesDrip1c[0].Normal.Y < 0.1f)
                         {
-                            decalsBugSplat[i].VerticesPosDrip1c[0].Y -= decalsBugSplat[i].DripRate[2];
-                            decalsBugSplat[i].VerticesPosDrip1c[4].Y -= decalsBugSplat[i].DripRate[2];
-                            decalsBugSplat[i].VerticesPosDrip1c[5].Y -= decalsBugSplat[i].DripRate[2];
+                            decalsBugSplat[i].VerticesPosDrip1c[0].Y -= time * decalsBugSplat[i].DripRate[2];
+                            decalsBugSplat[i].VerticesPosDrip1c[4].Y -= time * decalsBugSplat[i].DripRate[2];
+                            decalsBugSplat[i].VerticesPosDrip1c[5].Y -= time * decalsBugSplat[i].DripRate[2];
 
-                            decalsBugSplat[i].VerticesPosDrip2c[0].Y -= decalsBugSplat[i].DripRate[2];
-                            decalsBugSplat[i].VerticesPosDrip2c[1].Y -= decalsBugSplat[i].DripRate[2];
-                            decalsBugSplat[i].VerticesPosDrip2c[2].Y -= decalsBugSplat[i].DripRate[2];
-                            decalsBugSplat[i].VerticesPosDrip2c[3].Y -= decalsBugSplat[i].DripRate[2];
-                            decalsBugSplat[i].VerticesPosDrip2c[4].Y -= decalsBugSplat[i].DripRate[2];
-                            decalsBugSplat[i].VerticesPosDrip2c[5].Y -= decalsBugSplat[i].DripRate[2];
+                            decalsBugSplat[i].VerticesPosDrip2c[0].Y -= time * decalsBugSplat[i].DripRate[2];
+                            decalsBugSplat[i].VerticesPosDrip2c[1].Y -= time * decalsBugSplat[i].DripRate[2];
+                            decalsBugSplat[i].VerticesPosDrip2c[2].Y -= time * decalsBugSplat[i].DripRate[2];
+                            decalsBugSplat[i].VerticesPosDrip2c[3].Y -= time * decalsBugSplat[i].DripRate[2];
+                            decalsBugSplat[i].VerticesPosDrip2c[4].Y -= time * decalsBugSplat[i].DripRate[2];
+                            decalsBugSplat[i].VerticesPosDrip2c[5].Y -= time * decalsBugSplat[i].DripRate[2];
                         }
                     }
                 }

@@ -125,6 +125,7 @@ namespace Swarm
                 {
                     times.RemoveAt(i);
                     entities.RemoveAt(i);
+                    i--;
                 }
             }
         }

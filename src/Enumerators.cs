@@ -48,7 +48,7 @@ namespace Swarm
         None = 0,
 
         /// <summary>Creates smoke that lifts away from the person.</summary>
-        EnvironmentSmoke = 0,
+        EnvironmentSmoke,
 
         /// <summary>Creates embers and smoke slightly lifting from the ground.</summary>
         EnvironmentFire,

@@ -659,7 +659,7 @@ namespace Swarm
             {
                 // Time only advances while neither pause flag is set. The script timings below are
                 // therefore unpaused time since the first update.
-                elapsedSeconds += gameTime.ElapsedGameTime.Milliseconds / 1000.0f;
+                elapsedSeconds += (float)gameTime.ElapsedGameTime.TotalSeconds;
             }
             else
             {
@@ -894,7 +894,7 @@ namespace Swarm
                             {
                                 voicesLevel16 = VoicesLevel16.Crush_16a;
 
-                                soundVoice = GameSound.Play(SoundTrack.Dispatch_16b);
+                                soundVoice = GameSound.Play(SoundTrack.Crush_16a);
                             }
                             break;                        
                          case VoicesLevel16.Crush_16a:
@@ -902,7 +902,7 @@ namespace Swarm
                             {
                                 voicesLevel16 = VoicesLevel16.Dispatch_16b;
 
-                                soundVoice = GameSound.Play(SoundTrack.Crush_16a);
+                                soundVoice = GameSound.Play(SoundTrack.Dispatch_16b);
                             }
                             break;
                         case VoicesLevel16.Dispatch_16b:

@@ -463,6 +463,7 @@ namespace Swarm
                     if (elapsedTime > 10000)
                     {
                         lastWeaponUsed++;
+                        elapsedTime = 0;
                     }
                     if (lastWeaponUsed > NumWeapons)
                     {
@@ -909,6 +910,7 @@ namespace Swarm
 
                                 if (entity.Dimembered == false && entity.Desintigrated == false)
                                 {
+                                    sourceCollide.Transform2(camPos, direction);
                                     TestRayintersectBox(sourceCollide, (CollideBox)entity.BoundingBox, ref result, radius);
                                     if (result.intersect != null)
                                     {

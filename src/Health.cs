@@ -149,8 +149,8 @@ namespace Swarm
                 healthLevel += setting;
             }
 
-            // Pulls health back to 10 when it would pass the maximum.
-            if (healthLevel + setting > 10)
+            // Pulls health back to 10 when it passes the maximum.
+            if (healthLevel > 10)
                 healthLevel = 10.0f;
 
             // When health runs out, an extra life is spent if one remains and health refills to

@@ -755,68 +755,68 @@ namespace Swarm
                 switch (selectedLevel)
                 {
                     case 0:
-                        selectedVerticalEntryIndex[0] = 0;
-                        selectedHorizontalEntryIndex[0] = 0;
+                        selectedVerticalEntryIndex[i] = 0;
+                        selectedHorizontalEntryIndex[i] = 0;
                         break;
                     case 1:
-                        selectedVerticalEntryIndex[0] = 0;
-                        selectedHorizontalEntryIndex[0] = 1;
+                        selectedVerticalEntryIndex[i] = 0;
+                        selectedHorizontalEntryIndex[i] = 1;
                         break;
                     case 2:
-                        selectedVerticalEntryIndex[0] = 0;
-                        selectedHorizontalEntryIndex[0] = 2;
+                        selectedVerticalEntryIndex[i] = 0;
+                        selectedHorizontalEntryIndex[i] = 2;
                         break;
                     case 3:
-                        selectedVerticalEntryIndex[0] = 0;
-                        selectedHorizontalEntryIndex[0] = 3;
+                        selectedVerticalEntryIndex[i] = 0;
+                        selectedHorizontalEntryIndex[i] = 3;
                         break;
                     case 4:
-                        selectedVerticalEntryIndex[0] = 0;
-                        selectedHorizontalEntryIndex[0] = 4;
+                        selectedVerticalEntryIndex[i] = 0;
+                        selectedHorizontalEntryIndex[i] = 4;
                         break;
                     case 5:
-                        selectedVerticalEntryIndex[0] = 1;
-                        selectedHorizontalEntryIndex[0] = 0;
+                        selectedVerticalEntryIndex[i] = 1;
+                        selectedHorizontalEntryIndex[i] = 0;
                         break;
                     case 6:
-                        selectedVerticalEntryIndex[0] = 1;
-                        selectedHorizontalEntryIndex[0] = 1;
+                        selectedVerticalEntryIndex[i] = 1;
+                        selectedHorizontalEntryIndex[i] = 1;
                         break;
                     case 7:
-                        selectedVerticalEntryIndex[0] = 1;
-                        selectedHorizontalEntryIndex[0] = 2;
+                        selectedVerticalEntryIndex[i] = 1;
+                        selectedHorizontalEntryIndex[i] = 2;
                         break;
                     case 8:
-                        selectedVerticalEntryIndex[0] = 1;
-                        selectedHorizontalEntryIndex[0] = 3;
+                        selectedVerticalEntryIndex[i] = 1;
+                        selectedHorizontalEntryIndex[i] = 3;
                         break;
                     case 9:
-                        selectedVerticalEntryIndex[0] = 1;
-                        selectedHorizontalEntryIndex[0] = 4;
+                        selectedVerticalEntryIndex[i] = 1;
+                        selectedHorizontalEntryIndex[i] = 4;
                         break;
                     case 10:
-                        selectedVerticalEntryIndex[0] = 2;
-                        selectedHorizontalEntryIndex[0] = 0;
+                        selectedVerticalEntryIndex[i] = 2;
+                        selectedHorizontalEntryIndex[i] = 0;
                         break;
                     case 11:
-                        selectedVerticalEntryIndex[0] = 2;
-                        selectedHorizontalEntryIndex[0] = 1;
+                        selectedVerticalEntryIndex[i] = 2;
+                        selectedHorizontalEntryIndex[i] = 1;
                         break;
                     case 12:
-                        selectedVerticalEntryIndex[0] = 2;
-                        selectedHorizontalEntryIndex[0] = 2;
+                        selectedVerticalEntryIndex[i] = 2;
+                        selectedHorizontalEntryIndex[i] = 2;
                         break;
                     case 13:
-                        selectedVerticalEntryIndex[0] = 2;
-                        selectedHorizontalEntryIndex[0] = 3;
+                        selectedVerticalEntryIndex[i] = 2;
+                        selectedHorizontalEntryIndex[i] = 3;
                         break;
                     case 14:
-                        selectedVerticalEntryIndex[0] = 2;
-                        selectedHorizontalEntryIndex[0] = 4;
+                        selectedVerticalEntryIndex[i] = 2;
+                        selectedHorizontalEntryIndex[i] = 4;
                         break;
                     default:
-                        selectedVerticalEntryIndex[0] = 3;
-                        selectedHorizontalEntryIndex[0] = 0;
+                        selectedVerticalEntryIndex[i] = 3;
+                        selectedHorizontalEntryIndex[i] = 0;
                         break;
                 }
 

@@ -810,7 +810,7 @@ namespace Swarm
         {
             if (X == 0)  // avoid divide by zero
             {
-                if (Y == 1)
+                if (Y > 0)
                     return MathHelper.PiOver2;
                 else
                     return -MathHelper.PiOver2;

@@ -141,7 +141,7 @@ namespace Swarm
                     {
                         if (i < 0 || j < 0)
                         {
-                            break;
+                            continue;
                         }
 
                         if (SwarmGame.CurrentGameLevel.SwarmManager == null)

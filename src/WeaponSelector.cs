@@ -356,7 +356,7 @@ namespace Swarm
         {
             FrameworkCore.ScreenManager.FadeBackBufferToBlack(TransitionAlpha * 2 / 3);
 
-            if (unlocked[selectedWeapon])
+            if (unlocked[selectedWeapon] || SwarmGame.Unlocked)
             {
                 textMessageItem.Text = weaponDesc[selectedWeapon];
             }
