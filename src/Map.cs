@@ -374,6 +374,7 @@ namespace Swarm
             }
             else
             {
+                lastLives = SwarmGame.scores.ExtraLives;
                 textMessageLives.Text = "";
             }
 
@@ -389,6 +390,7 @@ namespace Swarm
             }
             else
             {
+                lastGreenCows = SwarmGame.GreenCows;
                 textMessageGreenCow.Text = "";
             }
 
@@ -404,6 +406,7 @@ namespace Swarm
             }
             else
             {
+                lastShield = SwarmGame.Shields;
                 textMessageShield.Text = "";
             }
 
@@ -420,6 +423,7 @@ namespace Swarm
             }
             else
             {
+                lastTickTocks = SwarmGame.TickTocks;
                 textMessageTickTock.Text = "";
             }
 
@@ -806,7 +810,7 @@ namespace Swarm
         {
             if (X == 0)  // avoid divide by zero
             {
-                if (Y == 1)
+                if (Y > 0)
                     return MathHelper.PiOver2;
                 else
                     return -MathHelper.PiOver2;
