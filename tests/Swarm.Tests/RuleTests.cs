@@ -247,31 +247,33 @@ namespace Swarm.Tests
                 SwarmManager manager = SwarmGame.CurrentGameLevel.SwarmManager;
                 SwarmGroups levelGroups = manager.swarmGroups;
                 int killed = SwarmGame.scores.TotalBugsKilled;
-                try
+                // Each explosion at the origin meets only the given bugs.
+                void Explode(int type, params SwarmEntity[] bugs)
                 {
                     manager.swarmGroups = new SwarmGroups();
+                    foreach (SwarmEntity bug in bugs)
+                    {
+                        manager.swarmGroups.AddNode(bug);
+                    }
+                    manager.ProcessExplosion(Vector3.Zero, 1f, type);
+                }
+                try
+                {
                     SwarmEntity worm = Bug(UnitTypeId.Worm, -150, 0, 0);
                     SwarmEntity ant = Bug(UnitTypeId.Ant, 150, 0, 0);
-                    manager.swarmGroups.AddNode(worm);
-                    manager.swarmGroups.AddNode(ant);
-                    manager.ProcessExplosion(Vector3.Zero, 1f, 1);
+                    Explode(1, worm, ant);
                     Assert.True(worm.IsDead);
                     Assert.False(ant.IsDead);
 
-                    manager.swarmGroups = new SwarmGroups();
                     SwarmEntity underground = Bug(UnitTypeId.Ant, 0, -100, 30);
                     SwarmEntity above = Bug(UnitTypeId.Ant, 0, 0, -30);
-                    manager.swarmGroups.AddNode(underground);
-                    manager.swarmGroups.AddNode(above);
-                    manager.ProcessExplosion(Vector3.Zero, 1f, 2);
+                    Explode(2, underground, above);
                     Assert.False(underground.IsDead);
                     Assert.True(above.IsDead);
 
-                    manager.swarmGroups = new SwarmGroups();
                     worm = Bug(UnitTypeId.Worm, 30, 0, 0);
-                    manager.swarmGroups.AddNode(worm);
                     int before = SwarmGame.scores.TotalBugsKilled;
-                    manager.ProcessExplosion(Vector3.Zero, 1f, 3);
+                    Explode(3, worm);
                     Assert.True(worm.IsDead);
                     Assert.Equal(before + 1, SwarmGame.scores.TotalBugsKilled);
                 }
