@@ -83,18 +83,18 @@ namespace Swarm
 
             for (int i = 0; i < num; i++)
             {
-                Boulder spore = new Boulder();
-                spore.Position = pos;
+                Boulder rock = new Boulder();
+                rock.Position = pos;
                 // Height is forced just above zero whatever pos.Y is, so the new rock passes the
                 // above-ground check in OnUpdate on its first update.
-                spore.Position.Y = 0.1f;
-                spore.Scale = new Vector3(size);
-                spore.Direction = HelperMath.RandomVector2();
+                rock.Position.Y = 0.1f;
+                rock.Scale = new Vector3(size);
+                rock.Direction = HelperMath.RandomVector2();
 
                 // Flipping a negative Y makes every rock start moving upward or level.
-                if (spore.Direction.Y < 0)
-                    spore.Direction.Y *= -1;
-                instancedMounds.Add(spore);
+                if (rock.Direction.Y < 0)
+                    rock.Direction.Y *= -1;
+                instancedMounds.Add(rock);
             }
 
         }
