@@ -47,13 +47,13 @@ namespace Swarm
         /// </summary>
         public void AddMound(Vector3 pos, float size)
         {
-            DirtMound temp = new DirtMound();
-            temp.Position = pos;
-            temp.Position.Y = -10.0f;
-            temp.Scale = new Vector3(size);
-            instancedMounds.Add(temp);
+            DirtMound mound = new DirtMound();
+            mound.Position = pos;
+            mound.Position.Y = -10.0f;
+            mound.Scale = new Vector3(size);
+            instancedMounds.Add(mound);
 
-            SwarmGame.CurrentGameLevel.SwarmManager.swarmGroups.AddNode(temp);
+            SwarmGame.CurrentGameLevel.SwarmManager.swarmGroups.AddNode(mound);
         }
         
         /// <summary>
