@@ -138,10 +138,10 @@ namespace Swarm
             }
             // Culling is off so fragment faces show from both sides; only the cull mode is set
             // back afterwards, and the other render-state changes stay in place for later drawing.
-            GraphicsDevice renderState = renderTracer.Device;
-            renderState.RasterizerState = RasterizerState.CullNone;
-            renderState.BlendState = BlendState.Opaque;
-            renderState.DepthStencilState = DepthStencilState.Default;
+            GraphicsDevice device = renderTracer.Device;
+            device.RasterizerState = RasterizerState.CullNone;
+            device.BlendState = BlendState.Opaque;
+            device.DepthStencilState = DepthStencilState.Default;
             for(int a=0; a < entities.Count; a++)
             {
                 SwarmEntity ent = entities[a];
@@ -158,7 +158,7 @@ namespace Swarm
                 }
             }
 
-            renderState.RasterizerState = RasterizerState.CullCounterClockwise;
+            device.RasterizerState = RasterizerState.CullCounterClockwise;
         }
 
         /// <summary>
