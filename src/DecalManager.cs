@@ -365,7 +365,7 @@ namespace Swarm
             }
         }
 
-        private void CreateDrip(ref Decal decal, int decalID)
+        private void CreateDrip(ref Decal decal, int dripIndex)
         {
             Matrix m = Helper3D.MakeMatrixWithAt(decal.Normal, Vector3.Up);
 
@@ -384,7 +384,7 @@ namespace Swarm
                 Vector3.Transform(ref points[i], ref m, out v);
                 points[i] = v;
 
-                if (decalID == 0)
+                if (dripIndex == 0)
                 {
                     decal.DripRate[0] = HelperMath.RandomNormal() / 3;
                     if (decal.DripRate[0] < 0.1f)
@@ -393,12 +393,12 @@ namespace Swarm
                     }
 
 
-                    decal.VerticesDrip1a[i].Position = points[i] + decal.Pos + decal.Normal + decal.DripPositions[decalID];
-                    decal.VerticesDrip2a[i].Position = points[i] + decal.Pos + decal.Normal + decal.DripPositions[decalID] +             new Vector3(0, -s * 2, 0);;
+                    decal.VerticesDrip1a[i].Position = points[i] + decal.Pos + decal.Normal + decal.DripPositions[dripIndex];
+                    decal.VerticesDrip2a[i].Position = points[i] + decal.Pos + decal.Normal + decal.DripPositions[dripIndex] +             new Vector3(0, -s * 2, 0);;
                     decal.VerticesPosDrip1a[i] = decal.VerticesDrip1a[i].Position;
                     decal.VerticesPosDrip2a[i] = decal.VerticesDrip2a[i].Position;
                 }
-                else if (decalID == 1)
+                else if (dripIndex == 1)
                 {
                     decal.DripRate[1] = HelperMath.RandomNormal() / 3;
                     if (decal.DripRate[1] < 0.1f)
@@ -406,12 +406,12 @@ namespace Swarm
                         decal.DripRate[1] = 0.1f;
                     }
 
-                    decal.VerticesDrip1b[i].Position = points[i] + decal.Pos + decal.Normal + decal.DripPositions[decalID];
-                    decal.VerticesDrip2b[i].Position = points[i] + decal.Pos + decal.Normal + decal.DripPositions[decalID] + new Vector3(0, -s * 2, 0); ;
+                    decal.VerticesDrip1b[i].Position = points[i] + decal.Pos + decal.Normal + decal.DripPositions[dripIndex];
+                    decal.VerticesDrip2b[i].Position = points[i] + decal.Pos + decal.Normal + decal.DripPositions[dripIndex] + new Vector3(0, -s * 2, 0); ;
                     decal.VerticesPosDrip1b[i] = decal.VerticesDrip1b[i].Position;
                     decal.VerticesPosDrip2b[i] = decal.VerticesDrip2b[i].Position;
                 }
-                else if (decalID == 2)
+                else if (dripIndex == 2)
                 {
                     decal.DripRate[2] = HelperMath.RandomNormal() / 3;
                     if (decal.DripRate[2] < 0.1f)
@@ -419,13 +419,13 @@ namespace Swarm
                         decal.DripRate[2] = 0.1f;
                     }
 
-                    decal.VerticesDrip1c[i].Position = points[i] + decal.Pos + decal.Normal + decal.DripPositions[decalID];
-                    decal.VerticesDrip2c[i].Position = points[i] + decal.Pos + decal.Normal + decal.DripPositions[decalID] + new Vector3(0, -s * 2, 0); ;
+                    decal.VerticesDrip1c[i].Position = points[i] + decal.Pos + decal.Normal + decal.DripPositions[dripIndex];
+                    decal.VerticesDrip2c[i].Position = points[i] + decal.Pos + decal.Normal + decal.DripPositions[dripIndex] + new Vector3(0, -s * 2, 0); ;
                     decal.VerticesPosDrip1c[i] = decal.VerticesDrip1c[i].Position;
                     decal.VerticesPosDrip2c[i] = decal.VerticesDrip2c[i].Position;
                 }
             }
-            if (decalID == 0)
+            if (dripIndex == 0)
             {
                 // Vertex Format
                 decal.VerticesDrip1a[0].TextureCoordinate.X = 0;
@@ -479,7 +479,7 @@ namespace Swarm
                 decal.VerticesDrip2a[4].Normal = decal.Normal;
                 decal.VerticesDrip2a[5].Normal = decal.Normal;
             }
-            else if (decalID == 1)
+            else if (dripIndex == 1)
             {
                 
                 decal.VerticesDrip1b[0].TextureCoordinate.X = 0;
@@ -532,7 +532,7 @@ namespace Swarm
                 decal.VerticesDrip2b[4].Normal = decal.Normal;
                 decal.VerticesDrip2b[5].Normal = decal.Normal;
             }
-            else if (decalID == 2)
+            else if (dripIndex == 2)
             {
                 decal.VerticesDrip1c[0].TextureCoordinate.X = 0;
                 decal.VerticesDrip1c[0].TextureCoordinate.Y = 0;
