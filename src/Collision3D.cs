@@ -106,12 +106,12 @@ namespace Swarm
             int count = 0;
             while (fs.Position < fs.Length)
             {
-                Min.X = (float)BReader.ReadInt32();
-                Min.Y = (float)BReader.ReadInt32();
-                Min.Z = (float)BReader.ReadInt32();
-                Max.X = (float)BReader.ReadInt32();
-                Max.Y = (float)BReader.ReadInt32();
-                Max.Z = (float)BReader.ReadInt32();
+                Min.X = BReader.ReadInt32();
+                Min.Y = BReader.ReadInt32();
+                Min.Z = BReader.ReadInt32();
+                Max.X = BReader.ReadInt32();
+                Max.Y = BReader.ReadInt32();
+                Max.Z = BReader.ReadInt32();
 
                 // in both cases min has something to due with negative space
                 // flip the z's
