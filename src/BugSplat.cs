@@ -194,7 +194,7 @@ namespace Swarm
 						// The floor of the random value times 5 picks one of five textures; the
 						// index stays in 0 to 4 only while RandomNormal returns at least 0 and
 						// below 1.
-						rndImage[j, i] = Convert.ToInt32(Math.Floor((double)(HelperMath.RandomNormal() * 5f)));
+						rndImage[j, i] = Convert.ToInt32(Math.Floor(HelperMath.RandomNormal() * 5f));
 					}
 					
 					elapsed[i] = 0;	
@@ -216,7 +216,7 @@ namespace Swarm
 					{
 						splatPos2[j,i].X = HelperMath.RandomNormal();
 						splatPos2[j,i].Y = HelperMath.RandomNormal();
-						rndImage2[j, i] = Convert.ToInt32(Math.Floor((double)(HelperMath.RandomNormal() * 5f)));
+						rndImage2[j, i] = Convert.ToInt32(Math.Floor(HelperMath.RandomNormal() * 5f));
 					}
 					
 					elapsed2[i] = 0;	
