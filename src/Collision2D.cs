@@ -63,7 +63,7 @@ namespace Swarm
                     {
                         data = 254;
                     }
-                    else data = System.Convert.ToByte(Math.Round((float)(buildings[x + 3000, y + 3000] / 4)));
+                    else data = System.Convert.ToByte(Math.Round(buildings[x + 3000, y + 3000] / 4));
 
                     writer.Write(data);
                 }
