@@ -664,7 +664,7 @@ namespace Swarm
 
         public void Update(GameTime gameTime)
         {
-            time = (float)gameTime.ElapsedGameTime.Milliseconds / 1000.0f;
+            time = gameTime.ElapsedGameTime.Milliseconds / 1000.0f;
 
             for (int i = 0; i < decalsBugSplat.Count; i++)
             {
