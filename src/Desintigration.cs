@@ -105,7 +105,7 @@ namespace Swarm
             }
             // Turns this frame's milliseconds into timer units: a 30 ms frame adds 0.001, so
             // reaching the 0.2 removal point takes about 6000 ms of game time.
-            float elapsedTime = (float)gameTime.ElapsedGameTime.Milliseconds / 30000f;
+            float elapsedTime = gameTime.ElapsedGameTime.Milliseconds / 30000f;
             // Each dequeued entity gets a matching zero timer, so the two lists keep the same
             // length and order.
             while(newWork.Count > 0)
