@@ -347,7 +347,7 @@ namespace Swarm
                 Rectangle[] rect = new Rectangle[2];
 
                 //hardcoded LBldg1 coords:
-                Vector3 center = new Vector3((float)((left + right) / 2), 0, (float)((top + bottom) / 2));
+                Vector3 center = new Vector3((left + right) / 2, 0, (top + bottom) / 2);
                 Vector3 upperLeft = new Vector3(-16, 0, 156);
                 Vector3 upperRight = new Vector3(149, 0, -11);
                 Vector3 lowerLeft = new Vector3(-149, 0, -11);
