@@ -210,11 +210,11 @@ namespace Swarm
             // opposite signs.
             if (entity.IsClimbingUp)
             {
-                wm = Matrix.CreateRotationX(-(float)Math.PI / 2f) * wm;
+                wm = Matrix.CreateRotationX(-MathHelper.PiOver2) * wm;
             }
             else if (entity.IsClimbingDown)
             {
-                wm = Matrix.CreateRotationX((float)Math.PI / 2f) * wm;
+                wm = Matrix.CreateRotationX(MathHelper.PiOver2) * wm;
             }
             
             Effect effect = part.Effect;
