@@ -96,8 +96,8 @@ namespace Swarm
 			// Adds 0.003 rad on every call whatever the frame time, and wraps after a full turn so
 			// the float stays small.
 			Rotation += 0.001f * 3;
-			if (Rotation > 2 * (float)Math.PI)
-			{ Rotation -= 2 * (float)Math.PI; }
+			if (Rotation > MathHelper.TwoPi)
+			{ Rotation -= MathHelper.TwoPi; }
 
 			// The frame time in seconds, for example 16 ms becomes 0.016.
 			float elapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
