@@ -1719,15 +1719,15 @@ namespace Swarm
 
         private bool TestRayintersectSphere(CollideRay sourceCollide, CollideSphere targetCollide, ref CollisionResult result)
         {
-            float? lol = sourceCollide.Ray.Intersects(targetCollide.BoundingSphere);
+            float? hitDistance = sourceCollide.Ray.Intersects(targetCollide.BoundingSphere);
 
-            if (lol != null)
+            if (hitDistance != null)
             {
                 if (result != null)
                 {
                     Vector3 NegativeNormal = Vector3.Normalize(sourceCollide.Ray.Position - targetCollide.BoundingSphere.Center);
                     Vector3 Scalar = NegativeNormal * targetCollide.Radius;
-                    result.distance = (float)lol;
+                    result.distance = (float)hitDistance;
                     result.detectedCollide = targetCollide;
                     result.intersect = targetCollide.BoundingSphere.Center + Scalar;
                     result.normal = null;
@@ -1741,16 +1741,16 @@ namespace Swarm
 
         public bool TestRayintersectBox(CollideRay sourceCollide, CollideBox targetCollide, ref CollisionResult result, float radius)
         {
-            float? lol = sourceCollide.Ray.Intersects(targetCollide.BoundingBox);
+            float? hitDistance = sourceCollide.Ray.Intersects(targetCollide.BoundingBox);
 
-            if (lol != null)
+            if (hitDistance != null)
             {
                 if (result != null)
                 {
                     Vector3 test = (targetCollide.BoundingBox.Max + targetCollide.BoundingBox.Min) / 2;
                     Vector3 NegativeNormal = Vector3.Normalize(sourceCollide.Ray.Position - test);
                     Vector3 Scalar = NegativeNormal * 5;
-                    result.distance = (float)lol;
+                    result.distance = (float)hitDistance;
                     result.detectedCollide = targetCollide;
                     result.intersect = test + Scalar;
                     result.normal = null;
