@@ -1747,12 +1747,12 @@ namespace Swarm
             {
                 if (result != null)
                 {
-                    Vector3 test = (targetCollide.BoundingBox.Max + targetCollide.BoundingBox.Min) / 2;
-                    Vector3 NegativeNormal = Vector3.Normalize(sourceCollide.Ray.Position - test);
+                    Vector3 center = (targetCollide.BoundingBox.Max + targetCollide.BoundingBox.Min) / 2;
+                    Vector3 NegativeNormal = Vector3.Normalize(sourceCollide.Ray.Position - center);
                     Vector3 Scalar = NegativeNormal * 5;
                     result.distance = (float)hitDistance;
                     result.detectedCollide = targetCollide;
-                    result.intersect = test + Scalar;
+                    result.intersect = center + Scalar;
                     result.normal = null;
                     result.collideCount++;
                 }
@@ -1762,15 +1762,15 @@ namespace Swarm
             if (radius == 0)
                 return false;
 
-            Vector3 test2 = (targetCollide.BoundingBox.Max + targetCollide.BoundingBox.Min) / 2;
-            Vector3 NegativeNormal2 = -Vector3.Normalize(sourceCollide.Ray.Position - test2);
-            float distance = Vector3.Distance(test2, sourceCollide.Ray.Position);
+            Vector3 boxCenter = (targetCollide.BoundingBox.Max + targetCollide.BoundingBox.Min) / 2;
+            Vector3 NegativeNormal2 = -Vector3.Normalize(sourceCollide.Ray.Position - boxCenter);
+            float distance = Vector3.Distance(boxCenter, sourceCollide.Ray.Position);
             if (distance < 300 && Math.Abs(sourceCollide.Ray.Direction.X - NegativeNormal2.X) < radius &&
                 Math.Abs(sourceCollide.Ray.Direction.Y - NegativeNormal2.Y) < radius &&
                 Math.Abs(sourceCollide.Ray.Direction.Z - NegativeNormal2.Z) < radius)
             {
                 sourceCollide.Ray = new Ray(sourceCollide.Ray.Position, NegativeNormal2);
-                result.intersect = test2;
+                result.intersect = boxCenter;
                 return true;
             }
 
