@@ -1269,10 +1269,10 @@ namespace Swarm
                                                 GameSound.Stop(soundDeath);
                                             }
                                             soundDeath = GameSound.Play3D(SoundTrack.Splat, this.OwnerUnit.Emitter);
-                                            float distance2 = Vector3.Distance(position, entity.Position);
-                                            if (distance2 > 0 && distance2 < 50)
+                                            float bugDistance = Vector3.Distance(position, entity.Position);
+                                            if (bugDistance > 0 && bugDistance < 50)
                                             {
-                                                SwarmGame.BugSplat.Reset(Convert.ToInt32(distance2 / 5));
+                                                SwarmGame.BugSplat.Reset(Convert.ToInt32(bugDistance / 5));
                                             }
                                         }
                                     }
