@@ -862,16 +862,16 @@ namespace Swarm
 
                 #region Process bug is hit
                 Vector3 camPos = FrameworkCore.CurrentCamera.FirstCamera.Position;
-                int speed = 10;
+                int cellRange = 10;
                 if ( this.WeaponType == WeaponType.Sniper )
                 {
-                    speed = 20;
+                    cellRange = 20;
                 }
                 int posX = (int)Math.Round(camPos.X / 100f) + 30;
                 int posZ = (int)Math.Round(camPos.Z / 100f) + 30;
-                for (int i = (posX - speed); i < (posX + speed); i++)
+                for (int i = (posX - cellRange); i < (posX + cellRange); i++)
                 {
-                    for (int j = (posZ - speed); j < (posZ + speed); j++)
+                    for (int j = (posZ - cellRange); j < (posZ + cellRange); j++)
                     {
                         if ( i < 0 || i > 59 || j < 0 || j > 59 )
                             continue;
