@@ -37,7 +37,7 @@ namespace Swarm
 
         private Vector3 modelOffset1 = Vector3.Zero;
         private Vector3 modelOffset2 = Vector3.Zero;
-        private Vector3 tmpVector3 = Vector3.Zero;
+        private Vector3 mirroredOffset = Vector3.Zero;
 
         private int remainAmmo;
         public int RemainAmmo
@@ -505,11 +505,11 @@ namespace Swarm
                     }
                     else
                     {
-                        tmpVector3 = specData.PostOffset;
-                        tmpVector3.X *= -1;
+                        mirroredOffset = specData.PostOffset;
+                        mirroredOffset.X *= -1;
                         modelWeapon[i, 0].WorldTransform =
                             Matrix.CreateScale(specData.Scale) *
-                            Matrix.CreateTranslation(tmpVector3 - offset - recoil)
+                            Matrix.CreateTranslation(mirroredOffset - offset - recoil)
                             * Matrix.CreateRotationX(specData.Rotation.X - MathHelper.PiOver2 - rotateLoad)
                             * Matrix.Invert(FrameworkCore.CurrentCamera.FirstCamera.ViewMatrix);
                     }
