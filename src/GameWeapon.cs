@@ -318,7 +318,7 @@ namespace Swarm
         int NumWeapons = 1;
 
         private float elapsedTime = 0;
-        private float elapsedTime2 = 0;
+        private float firingTime = 0;
 
         private bool isFiring = false;
 
@@ -459,7 +459,7 @@ namespace Swarm
                 if (isFiring == true && specData.Type != Swarm.WeaponType.RocketLauncher)
                 {
                     elapsedTime += gameTime.ElapsedGameTime.Ticks;
-                    elapsedTime2 += gameTime.ElapsedGameTime.Ticks;
+                    firingTime += gameTime.ElapsedGameTime.Ticks;
                     if (elapsedTime > 10000)
                     {
                         lastWeaponUsed++;
@@ -469,10 +469,10 @@ namespace Swarm
                     {
                         lastWeaponUsed = 1;
                     }
-                    if (elapsedTime2 > 10000000)
+                    if (firingTime > 10000000)
                     {
                         isFiring = false;
-                        elapsedTime2 = 0;
+                        firingTime = 0;
                     }
                 }
 
