@@ -1425,12 +1425,12 @@ namespace Swarm
                                      Matrix? fireBone1, Matrix? fireBone2 )
         {
             CollisionResult result = FireHitTest(position, direction, distance, ref targetCollisionLayer, ref worldCollisionLayer);
-            Vector3 intersectLoc2 = Vector3.Zero;
+            Vector3 intersectLoc = Vector3.Zero;
             Vector3 normal = Vector3.Zero;
             if (result != null && result.detectedCollide != null)
             {
                 distance = result.distance;
-                intersectLoc2 = (Vector3)result.intersect;
+                intersectLoc = (Vector3)result.intersect;
                 normal = (Vector3)result.normal;
             }
 
@@ -1455,13 +1455,13 @@ namespace Swarm
             if (result != null)
             {
                 SwarmGame.CurrentGameLevel.ProjectileManager.AddProjectile(type, position, direction, distance, speed,
-                                                    ref targetCollisionLayer, ref worldCollisionLayer, fireBone1, fireBone2, intersectLoc2, normal,
+                                                    ref targetCollisionLayer, ref worldCollisionLayer, fireBone1, fireBone2, intersectLoc, normal,
                                                     result.triangles[0], result.triangles[1], result.triangles[2]);
             }
             else
             {
                 SwarmGame.CurrentGameLevel.ProjectileManager.AddProjectile(type, position, direction, distance, speed,
-                                                    ref targetCollisionLayer, ref worldCollisionLayer, fireBone1, fireBone2, intersectLoc2, normal,
+                                                    ref targetCollisionLayer, ref worldCollisionLayer, fireBone1, fireBone2, intersectLoc, normal,
                                                     Vector3.Zero, Vector3.Zero, Vector3.Zero);
             }
         }
