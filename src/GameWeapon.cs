@@ -460,7 +460,7 @@ namespace Swarm
                 {
                     elapsedTime += gameTime.ElapsedGameTime.Ticks;
                     firingTime += gameTime.ElapsedGameTime.Ticks;
-                    if (elapsedTime > 10000)
+                    if (elapsedTime > TimeSpan.TicksPerMillisecond)
                     {
                         lastWeaponUsed++;
                         elapsedTime = 0;
@@ -469,7 +469,7 @@ namespace Swarm
                     {
                         lastWeaponUsed = 1;
                     }
-                    if (firingTime > 10000000)
+                    if (firingTime > TimeSpan.TicksPerSecond)
                     {
                         isFiring = false;
                         firingTime = 0;
