@@ -911,7 +911,7 @@ namespace Swarm
                                 if (entity.Dimembered == false && entity.Desintigrated == false)
                                 {
                                     sourceCollide.Transform2(camPos, direction);
-                                    TestRayintersectBox(sourceCollide, (CollideBox)entity.BoundingBox, ref result, radius);
+                                    TestRayintersectBox(sourceCollide, entity.BoundingBox, ref result, radius);
                                     if (result.intersect != null)
                                     {
                                         if (SwarmGame.Buildings.CanISeePoint(ref entity, position))
