@@ -272,12 +272,12 @@ namespace Swarm
             //  Loop through the objects and draw them.
             for (int i = 0; i < objects.Count; i++)
             {
-                ProjetileObject projo = (ProjetileObject)objects[i];
+                ProjetileObject projo = objects[i];
 
 
                 for (int k = 0; k < projectiles.Count; k++)
                 {
-                    Projectile projectile = (Projectile)projectiles[k];
+                    Projectile projectile = projectiles[k];
 
                     // Draw active projectiles of the correct type
                     if ((projectile.Active == true) && (projo.Type == projectile.Type))
