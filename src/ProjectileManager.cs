@@ -123,7 +123,7 @@ namespace Swarm
                 {
                     // Update the projectile.
 
-                    p.Position += p.Direction * p.Velocity * (float)gameTime.ElapsedGameTime.Milliseconds / 100.0f;
+                    p.Position += p.Direction * p.Velocity * gameTime.ElapsedGameTime.Milliseconds / 100.0f;
 
                     // Do anything based on type of weapon.
                     switch (p.Type) {
