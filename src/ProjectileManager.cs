@@ -314,7 +314,7 @@ namespace Swarm
         public void AddProjectile(ProjectileTypes type, Vector3 pos, Vector3 dir, float distance, float velocity, ref CollisionLayer targetCollisionLayer, ref CollisionLayer worldCollisionLayer, Matrix? fireBone1, Matrix? fireBone2, Vector3 impactPos, Vector3 impactNormal, Vector3 v1, Vector3 v2, Vector3 v3)
         {
             // Get an unused projectile ( or a new projectile ) and add to the list.
-            bool newProj = false;
+            bool reused = false;
             Projectile p = null;
             for (int i = 0; i < projectiles.Count; i++)
             {
@@ -322,7 +322,7 @@ namespace Swarm
                 {
                     p = projectiles[i];
                     p.TrailEmitter = null;
-                    newProj = true;
+                    reused = true;
                     break;
 
                 }
@@ -419,7 +419,7 @@ namespace Swarm
                 p.MaxDistanceTravel = 1000;
             }
 
-            if (newProj == false)
+            if (reused == false)
                 projectiles.Add(p);
         }
 
