@@ -437,11 +437,10 @@ namespace Swarm
             // Calculate new pitch vector
             Vector3 Direction = Vector3.Cross(Down, Right);
 
-            Matrix w = new Matrix(Right.X, Right.Y, Right.Z, 0,
+            return new Matrix(Right.X, Right.Y, Right.Z, 0,
                                                               Direction.X, Direction.Y, Direction.Z, 0,
                                                               Down.X, Down.Y, Down.Z, 0,
                                                               0, 0, 0, 1);
-            return w;
 
         }
 
