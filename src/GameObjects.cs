@@ -245,11 +245,11 @@ namespace Swarm
                 {
                     int posX = HelperMath.Randomi(startPosX, endPosX);
                     int posY = HelperMath.Randomi(startPosY, endPosY);
-                    int pos1 = HelperMath.Randomi(0, 2);
-                    int pos2 = HelperMath.Randomi(0, 2);
-                    if (pos2 == 0)
+                    int side = HelperMath.Randomi(0, 2);
+                    int orientation = HelperMath.Randomi(0, 2);
+                    if (orientation == 0)
                     {
-                        if (pos1 == 0)
+                        if (side == 0)
                         {
                             var entity = new GameObject();
 
@@ -291,7 +291,7 @@ namespace Swarm
                     }
                     else
                     {
-                        if (pos1 == 0)
+                        if (side == 0)
                         {
                             var entity = new GameObject();
 
