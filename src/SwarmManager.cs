@@ -629,13 +629,13 @@ namespace Swarm
 
                     for (int k = 0; k < SwarmGame.CurrentGameLevel.SwarmManager.swarmGroups.arrayGroups[i,0,j].listSwarm.Count; k++)
                     {
-                        bool ent;
+                        bool wasDead;
                         SwarmEntity entity;
                         lock (SwarmGame.CurrentGameLevel.SwarmManager.swarmGroups.arrayGroups)
                         {
                             entity = SwarmGame.CurrentGameLevel.SwarmManager.swarmGroups.arrayGroups[i, 0, j].listSwarm[k];
                         }
-                        ent = entity.IsDead;
+                        wasDead = entity.IsDead;
                         energy = explosionEnergy;
 
                         if (!entity.Dimembered && !entity.Desintigrated)
@@ -667,7 +667,7 @@ namespace Swarm
                             }
 
                             //Bomb
-                            if (dist < (energy * 10.0f) && !ent && entity.Position.Y > -20f)
+                            if (dist < (energy * 10.0f) && !wasDead && entity.Position.Y > -20f)
                             {
                                 if (!entity.IsDead)
                                 {
