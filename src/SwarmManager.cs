@@ -411,8 +411,8 @@ namespace Swarm
             Vector2 pointerPos;
             float rangeSquared;
 
-            int done = SwarmGame.CurrentGameLevel.ItemCountInLevel;
-            for (int c = 0; c < done; c++)
+            int itemCount = SwarmGame.CurrentGameLevel.ItemCountInLevel;
+            for (int c = 0; c < itemCount; c++)
             {
                 GameItemBox item = SwarmGame.CurrentGameLevel.GetItemInLevel(c);
                 if (item.Visible == true)
