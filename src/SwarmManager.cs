@@ -426,32 +426,32 @@ namespace Swarm
 
                         pointerPos = Vector2.Transform(pointerPos, Matrix.CreateRotationZ(cameraYaw));
 
-                        Vector2 vector2 = new Vector2(pointerPos.X + (float)((double)mapCenterPixelsInScreen.X), pointerPos.Y + (float)((double)mapCenterPixelsInScreen.Z));
+                        Vector2 screenPos = new Vector2(pointerPos.X + (float)((double)mapCenterPixelsInScreen.X), pointerPos.Y + (float)((double)mapCenterPixelsInScreen.Z));
                         switch (item.SpecData.Type)
                         {
                             case ItemType.Energy:
                                 {
-                                    SwarmGame.GreenCowPositions.Add(vector2);
+                                    SwarmGame.GreenCowPositions.Add(screenPos);
                                 }
                                 break;
                             case ItemType.MagazineBox:
                                 {
-                                    SwarmGame.AmmoPositions.Add(vector2);
+                                    SwarmGame.AmmoPositions.Add(screenPos);
                                 }
                                 break;
                             case ItemType.RemedyBox:
                                 {
-                                    SwarmGame.HealthPositions.Add(vector2);
+                                    SwarmGame.HealthPositions.Add(screenPos);
                                 }
                                 break;
                             case ItemType.Shield:
                                 {
-                                    SwarmGame.ShieldPositions.Add(vector2);
+                                    SwarmGame.ShieldPositions.Add(screenPos);
                                 }
                                 break;
                             case ItemType.TickTock:
                                 {
-                                    SwarmGame.TickTockPositions.Add(vector2);
+                                    SwarmGame.TickTockPositions.Add(screenPos);
                                 }
                                 break;
                         }
