@@ -299,8 +299,8 @@ namespace Swarm
                                 break;
                             }
 
-                            this.BugPositions[numBugsAdded].X = pointerPos.X + (float)((double)mapCenterPixelsInScreen.X);
-                            this.BugPositions[numBugsAdded].Y = pointerPos.Y + (float)((double)mapCenterPixelsInScreen.Z);
+                            this.BugPositions[numBugsAdded].X = pointerPos.X + mapCenterPixelsInScreen.X;
+                            this.BugPositions[numBugsAdded].Y = pointerPos.Y + mapCenterPixelsInScreen.Z;
 
                             numBugsAdded++;
                         }
@@ -426,7 +426,7 @@ namespace Swarm
 
                         pointerPos = Vector2.Transform(pointerPos, Matrix.CreateRotationZ(cameraYaw));
 
-                        Vector2 screenPos = new Vector2(pointerPos.X + (float)((double)mapCenterPixelsInScreen.X), pointerPos.Y + (float)((double)mapCenterPixelsInScreen.Z));
+                        Vector2 screenPos = new Vector2(pointerPos.X + mapCenterPixelsInScreen.X, pointerPos.Y + mapCenterPixelsInScreen.Z);
                         switch (item.SpecData.Type)
                         {
                             case ItemType.Energy:
