@@ -270,10 +270,10 @@ namespace Swarm
             Viewport viewport = FrameworkCore.ScreenManager.GraphicsDevice.Viewport;
             Rectangle titleSafeArea = viewport.TitleSafeArea;
             Vector2 mapCenterPositionX_Z = new Vector2(FrameworkCore.CurrentCamera.FirstCamera.Position.X, FrameworkCore.CurrentCamera.FirstCamera.Position.Z);
-            float widthRatio = (float)viewport.Width / (float)1920; ;
-            float heightRatio = (float)viewport.Height / (float)1080;
+            float widthRatio = (float)viewport.Width / 1920; ;
+            float heightRatio = (float)viewport.Height / 1080;
             float radarRadiusInPixels = 90f * heightRatio;
-            Vector3 mapCenterPixelsInScreen = new Vector3(this.mapPos.X * (float)viewport.Width + (float)titleSafeArea.X / 2f, 0f, this.mapPos.Y * (float)viewport.Height - (float)titleSafeArea.Y / 2f);
+            Vector3 mapCenterPixelsInScreen = new Vector3(this.mapPos.X * viewport.Width + titleSafeArea.X / 2f, 0f, this.mapPos.Y * viewport.Height - titleSafeArea.Y / 2f);
 
             int numBugsAdded = 0;
 
@@ -403,10 +403,10 @@ namespace Swarm
             Viewport viewport = FrameworkCore.ScreenManager.GraphicsDevice.Viewport;
             Rectangle titleSafeArea = viewport.TitleSafeArea;
             Vector2 mapCenterPositionX_Z = new Vector2(FrameworkCore.CurrentCamera.FirstCamera.Position.X, FrameworkCore.CurrentCamera.FirstCamera.Position.Z);
-            float widthRatio = (float)viewport.Width / (float)1920; ;
-            float heightRatio = (float)viewport.Height / (float)1080;
+            float widthRatio = (float)viewport.Width / 1920; ;
+            float heightRatio = (float)viewport.Height / 1080;
             float radarRadiusInPixels = 90f * heightRatio;
-            Vector3 mapCenterPixelsInScreen = new Vector3(this.mapPos.X * (float)viewport.Width + (float)titleSafeArea.X / 2f, 0f, this.mapPos.Y * (float)viewport.Height - (float)titleSafeArea.Y / 2f);
+            Vector3 mapCenterPixelsInScreen = new Vector3(this.mapPos.X * viewport.Width + titleSafeArea.X / 2f, 0f, this.mapPos.Y * viewport.Height - titleSafeArea.Y / 2f);
             Vector2 itemPosition;
             Vector2 pointerPos;
             float rangeSquared;
