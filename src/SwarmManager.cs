@@ -614,9 +614,9 @@ namespace Swarm
         {
             float explosionEnergy = energy;
 
-            int xtile = (int)(Math.Round((double)(pos.X / 100f)) + 30);
+            int xtile = (int)(Math.Round(pos.X / 100f) + 30);
 
-            int ztile = (int)(Math.Round((double)(pos.Z / 100f)) + 30);
+            int ztile = (int)(Math.Round(pos.Z / 100f) + 30);
 
             for (int i = xtile - 2; i < xtile + 2; i++)
             {
@@ -1155,9 +1155,9 @@ namespace Swarm
 
         public bool AnyBugsInWay(Vector3 pos)
         {
-            int xtile = (int)(Math.Round((double)(pos.X / 100f)) + 30);
+            int xtile = (int)(Math.Round(pos.X / 100f) + 30);
 
-            int ztile = (int)(Math.Round((double)(pos.Z / 100f)) + 30);
+            int ztile = (int)(Math.Round(pos.Z / 100f) + 30);
 
             for (int i = xtile - 1; i < xtile + 1; i++)
             {
