@@ -1207,23 +1207,23 @@ namespace Swarm
                 switch (entity.Type)
                 {
                     case UnitTypeId.Ant:
-                        entity.Rotation.Z = -((float)0.2 + (float)(entity.AnimationFrame + 2) / (float)numAnimations * (float)(MathHelper.Pi / 2));
+                        entity.Rotation.Z = -((float)0.2 + (float)(entity.AnimationFrame + 2) / numAnimations * (MathHelper.Pi / 2));
                         break;
 
                     case UnitTypeId.AlienFly:
-                        entity.Rotation.Z = -((float)0.2 + (float)(entity.AnimationFrame + 2) / (float)numAnimations * (float)(MathHelper.Pi / 2));
+                        entity.Rotation.Z = -((float)0.2 + (float)(entity.AnimationFrame + 2) / numAnimations * (MathHelper.Pi / 2));
                         break;
 
                     case UnitTypeId.Beetle:
-                        entity.Rotation.Z = ((float)(entity.AnimationFrame + 2) / (float)numAnimations * (float)(MathHelper.Pi / 2));
+                        entity.Rotation.Z = ((float)(entity.AnimationFrame + 2) / numAnimations * (MathHelper.Pi / 2));
                         break;
 
                     case UnitTypeId.ButterFly:
-                        entity.Rotation.Z = ((float)0.2 + (float)(entity.AnimationFrame + 2) / (float)numAnimations * (float)(MathHelper.Pi / 2));
+                        entity.Rotation.Z = ((float)0.2 + (float)(entity.AnimationFrame + 2) / numAnimations * (MathHelper.Pi / 2));
                         break;
 
                     case UnitTypeId.Wasp:
-                        entity.Rotation.Z = ((entity.AnimationFrame + 2) / (float)numAnimations * (float)(MathHelper.Pi));
+                        entity.Rotation.Z = ((entity.AnimationFrame + 2) / (float)numAnimations * MathHelper.Pi);
                         break;
 
                     default:
