@@ -322,10 +322,7 @@ namespace Swarm
         float Vector3dToDegree(Vector3 vector)
         {
 
-            float angleDegree;
-
-            angleDegree = FrameworkCore.CurrentCamera.FirstCamera.Yaw;
-            return angleDegree;
+            return FrameworkCore.CurrentCamera.FirstCamera.Yaw;
         }
 
         private void UpdateCollisionBoxes()
