@@ -1382,7 +1382,7 @@ namespace Swarm
                 {
                     case UnitTypeId.Ant:
                         finalRotation.Y = SwarmData.Helper.HelperMath.RandomNormal2() * MathHelper.Pi;
-                        finalRotation.Z = MathHelper.Pi + SwarmData.Helper.HelperMath.RandomNormal2() * 0.7853981633974483f;
+                        finalRotation.Z = MathHelper.Pi + SwarmData.Helper.HelperMath.RandomNormal2() * MathHelper.PiOver4;
                         finalPosition.Y = 8.5f;
                         break;
                     case UnitTypeId.Wasp:
