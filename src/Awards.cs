@@ -108,8 +108,8 @@ namespace Swarm
             Rectangle fullscreen = new Rectangle(0, 0, viewport.Width, viewport.Height);
 
             byte fade = TransitionAlpha;
-            float scaleX = (float)viewport.Width / 1920.0f;
-            float scaleY = (float)viewport.Height / 1080.0f;
+            float scaleX = viewport.Width / 1920.0f;
+            float scaleY = viewport.Height / 1080.0f;
             this.scale = new Vector2(scaleX, scaleY);
 
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
@@ -124,7 +124,7 @@ namespace Swarm
                 Rectangle rect = new Rectangle((int)menuPositions[i].X, (int)menuPositions[i].Y,
                     (int)menuPositions[i].Z, (int)(scaleHeight * scaleY));
                 Rectangle spriteRectangle = new Rectangle((int)(menuPositions[i].X / scaleX), (int)(menuPositions[i].Y / scaleY),
-                    (int)(menuPositions[i].Z / scaleX), (int)height);
+                    (int)(menuPositions[i].Z / scaleX), height);
                 Vector2 pos = new Vector2(menuPositions[i].X, menuPositions[i].Y) * scale;
                 spriteBatch.Draw(textureSelection, rect, spriteRectangle, new Color(Convert.ToByte(TransitionAlpha / 2), Convert.ToByte(TransitionAlpha / 2), Convert.ToByte(TransitionAlpha / 2)));
             }
