@@ -261,7 +261,7 @@ namespace Swarm
                                             0,
                                             Vector2.Zero,
                                             textScale * currentScale * ratios,
-                                            (SpriteEffects)0,
+                                            SpriteEffects.None,
                                             0);
 
             spriteBatch.End();
