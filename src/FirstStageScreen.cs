@@ -348,7 +348,7 @@ namespace Swarm
             }
 
             // The sum is 6 + 4 + 0.1 + 0.1 = 10.2 seconds for the transition off.
-            base.TransitionOffTime = System.TimeSpan.FromSeconds((double)(6.0f + 4.0f + 0.1f + 0.1f));
+            base.TransitionOffTime = System.TimeSpan.FromSeconds(6.0f + 4.0f + 0.1f + 0.1f);
 
             FrameworkCore.RenderContext.ClearColor = new Color(0, 50, 105);
 
