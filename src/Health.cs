@@ -59,7 +59,7 @@ namespace Swarm
         /// Milliseconds since the last damaging hit; AdjustHealth ignores damage until this exceeds
         /// 500.
         /// </summary>
-        private long testElapsed = 0;
+        private long hitGapTimer = 0;
         /// <summary>
         /// Alpha factor for the red death overlay, raised each Update while dead and reset to 0
         /// while alive.
@@ -101,7 +101,7 @@ namespace Swarm
 
             // Damage arriving within 500 ms of the previous hit fails both branches and leaves
             // health unchanged.
-            if (setting < 0 && testElapsed > 500)
+            if (setting < 0 && hitGapTimer > 500)
             {  
                 if (!deathPlayer)
                 {
@@ -142,7 +142,7 @@ namespace Swarm
                 }
 
                 // The gap timer restarts only when damage was actually applied.
-                testElapsed = 0;
+                hitGapTimer = 0;
             }
             else if (setting > 0)
             {
@@ -203,7 +203,7 @@ namespace Swarm
             }
 
             // The hit gap timer keeps advancing even while dead.
-            testElapsed += gameTime.ElapsedGameTime.Milliseconds;
+            hitGapTimer += gameTime.ElapsedGameTime.Milliseconds;
 
             // Skips the heartbeat when health is outside 0 to 10, which also keeps the pulseTime
             // index in range.
