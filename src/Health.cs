@@ -211,7 +211,7 @@ namespace Swarm
                 return;
 
             // TimeSpan ticks are 100 ns, so dividing by 10000 gives milliseconds.
-            pulseTimer += gameTime.ElapsedGameTime.Ticks / 10000;
+            pulseTimer += gameTime.ElapsedGameTime.Ticks / System.TimeSpan.TicksPerMillisecond;
 
             if (pulseTimer > pulseTime[(int)healthLevel])
             {
