@@ -66,7 +66,7 @@ namespace Swarm
             spriteObjBox.Color = Color.Black;
 
             // ハイスコア検索
-            Highscore[] highscores = new Highscore[100];
+            Highscore[] highscores = new Highscore[HighscoreComponent.MaxHighscores];
             int entrys = SwarmGame.hsc.GetHighscores(highscores);
             int j = 0;
             string[] gamerNames = new string[10];
