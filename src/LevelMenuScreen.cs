@@ -232,7 +232,7 @@ namespace Swarm
                 }
                 else
                 {
-                    float moveToSpeed = (float)gameTime.ElapsedGameTime.Milliseconds / 50f;
+                    float moveToSpeed = gameTime.ElapsedGameTime.Milliseconds / 50f;
 
                     sliderPos.X += ((menuPositions[(int)currentMenuState].X - sliderPos.X) * moveToSpeed);
                     sliderPos.Y += ((menuPositions[(int)currentMenuState].Y - sliderPos.Y) * moveToSpeed);
@@ -292,8 +292,8 @@ namespace Swarm
             }
 
             Viewport viewPort = FrameworkCore.ScreenManager.GraphicsDevice.Viewport; 
-            float scaleX = (float)viewPort.Width / 1920f;
-            float scaleY = (float)viewPort.Height / 1080f;
+            float scaleX = viewPort.Width / 1920f;
+            float scaleY = viewPort.Height / 1080f;
 
             if (!SwarmGame.Unlocked)
             {
@@ -708,8 +708,8 @@ namespace Swarm
                     spriteMain.TextureResource.Width, spriteMain.TextureResource.Height);
 
                 spriteObjMain.ScreenSize = new Vector2(
-                    (float)newRect.Width,
-                    (float)newRect.Height);
+                    newRect.Width,
+                    newRect.Height);
             }
 
             if (spriteObjStart != null)
@@ -725,8 +725,8 @@ namespace Swarm
                  0, texturePos, spriteStart.TextureResource.Height);
 
                     spriteObjStart.ScreenSize = new Vector2(
-                        (float)newRect.Width,
-                        (float)newRect.Height);
+                        newRect.Width,
+                        newRect.Height);
                 }
                 else
                 {
@@ -735,8 +735,8 @@ namespace Swarm
                  spriteStart.TextureResource.Width, spriteStart.TextureResource.Height);
 
                     spriteObjStart.ScreenSize = new Vector2(
-                        (float)newRect.Width,
-                        (float)newRect.Height);
+                        newRect.Width,
+                        newRect.Height);
                 }
             }
 
