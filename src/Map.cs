@@ -800,7 +800,7 @@ namespace Swarm
 
             Vector3 d = Vector3.Normalize(location - from);
 
-            o.X = (float)Math.Asin((double)d.Y);
+            o.X = (float)Math.Asin(d.Y);
             o.Y = ArcTanAngle(-d.Z, -d.X);
 
             return o;
