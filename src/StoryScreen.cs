@@ -28,7 +28,7 @@ namespace Swarm
         /// <summary>
         /// Stage index from 0 to 6, used by the switch in Update; reaching 7 ends the story.
         /// </summary>
-        int currentBuyScreen = 0;
+        int currentStage = 0;
         GameSceneNode refScene2DRoot;
 
         GameSprite2D spriteBG1;
@@ -247,11 +247,11 @@ namespace Swarm
                         transitionComplete = false;
                         elapsed = 0f;
 
-                        currentBuyScreen++;
+                        currentStage++;
 
                         // Stage 6 fades the last picture out, so advancing past it to 7 ends the
                         // story.
-                        if (currentBuyScreen > 6)
+                        if (currentStage > 6)
                         {
                             if (LoadLevel.Length > 0)
                             {
@@ -263,7 +263,7 @@ namespace Swarm
                     }
                     else
                     {
-                        switch (currentBuyScreen)
+                        switch (currentStage)
                         {
                             case 0:
                                 // Stage 0 only fades the first picture in, from transparent to
