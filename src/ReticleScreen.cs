@@ -183,17 +183,17 @@ namespace Swarm
 
         public bool TestRayintersectBox(CollideRay sourceCollide, CollideBox targetCollide, ref SwarmData.Collision.CollisionResult result)
         {
-            Nullable<float> nullable = sourceCollide.Ray.Intersects(targetCollide.BoundingBox);
-            if (nullable.HasValue)
+            Nullable<float> hitDistance = sourceCollide.Ray.Intersects(targetCollide.BoundingBox);
+            if (hitDistance.HasValue)
             {
                 if (result != null)
                 {
                     Vector3 position = (targetCollide.BoundingBox.Max + targetCollide.BoundingBox.Min) / 2f;
-                    Vector3 vector2 = Vector3.Normalize(sourceCollide.Ray.Position - position);
-                    Vector3 vector3 = (Vector3)(vector2 * 5f);
-                    result.distance = nullable.Value;
+                    Vector3 toRayOrigin = Vector3.Normalize(sourceCollide.Ray.Position - position);
+                    Vector3 offset = (Vector3)(toRayOrigin * 5f);
+                    result.distance = hitDistance.Value;
                     result.detectedCollide = targetCollide;
-                    result.intersect = new Vector3?(position + vector3);
+                    result.intersect = new Vector3?(position + offset);
                     result.normal = null;
                     result.collideCount++;
                 }
@@ -205,10 +205,10 @@ namespace Swarm
         public Ray CalculateCursorRay(Matrix projectionMatrix, Matrix viewMatrix)
         {
             Vector3 source = new Vector3((float)(FrameworkCore.ViewWidth/2), (float)(FrameworkCore.ViewHeight/2), 0);
-            Vector3 vector3 = new Vector3((float)(FrameworkCore.ViewWidth / 2), (float)(FrameworkCore.ViewHeight / 2), 1);
+            Vector3 farSource = new Vector3((float)(FrameworkCore.ViewWidth / 2), (float)(FrameworkCore.ViewHeight / 2), 1);
             Vector3 position = FrameworkCore.Game.GraphicsDevice.Viewport.Unproject(source, projectionMatrix, viewMatrix, Matrix.Identity);
-            Vector3 vector6 = FrameworkCore.Game.GraphicsDevice.Viewport.Unproject(vector3, projectionMatrix, viewMatrix, Matrix.Identity);
-            Vector3 direction = vector6 - position;
+            Vector3 farPosition = FrameworkCore.Game.GraphicsDevice.Viewport.Unproject(farSource, projectionMatrix, viewMatrix, Matrix.Identity);
+            Vector3 direction = farPosition - position;
             direction.Normalize();
             return new Ray(position, direction);
         }
