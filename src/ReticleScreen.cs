@@ -190,7 +190,7 @@ namespace Swarm
                 {
                     Vector3 position = (targetCollide.BoundingBox.Max + targetCollide.BoundingBox.Min) / 2f;
                     Vector3 toRayOrigin = Vector3.Normalize(sourceCollide.Ray.Position - position);
-                    Vector3 offset = (Vector3)(toRayOrigin * 5f);
+                    Vector3 offset = toRayOrigin * 5f;
                     result.distance = hitDistance.Value;
                     result.detectedCollide = targetCollide;
                     result.intersect = new Vector3?(position + offset);
@@ -204,8 +204,8 @@ namespace Swarm
 
         public Ray CalculateCursorRay(Matrix projectionMatrix, Matrix viewMatrix)
         {
-            Vector3 source = new Vector3((float)(FrameworkCore.ViewWidth/2), (float)(FrameworkCore.ViewHeight/2), 0);
-            Vector3 farSource = new Vector3((float)(FrameworkCore.ViewWidth / 2), (float)(FrameworkCore.ViewHeight / 2), 1);
+            Vector3 source = new Vector3(FrameworkCore.ViewWidth/2, FrameworkCore.ViewHeight/2, 0);
+            Vector3 farSource = new Vector3(FrameworkCore.ViewWidth / 2, FrameworkCore.ViewHeight / 2, 1);
             Vector3 position = FrameworkCore.Game.GraphicsDevice.Viewport.Unproject(source, projectionMatrix, viewMatrix, Matrix.Identity);
             Vector3 farPosition = FrameworkCore.Game.GraphicsDevice.Viewport.Unproject(farSource, projectionMatrix, viewMatrix, Matrix.Identity);
             Vector3 direction = farPosition - position;
@@ -225,9 +225,9 @@ namespace Swarm
 
             Viewport viewport = FrameworkCore.ScreenManager.GraphicsDevice.Viewport;
             Rectangle titleSafeArea = viewport.TitleSafeArea;
-            float xRatio = (float)viewport.Width / 1920.0f;
-            float yRatio = (float)viewport.Height / 1080.0f;
-            Vector2 center = new Vector2((float)viewport.Width / 2f, (float)viewport.Height / 2f);
+            float xRatio = viewport.Width / 1920.0f;
+            float yRatio = viewport.Height / 1080.0f;
+            Vector2 center = new Vector2(viewport.Width / 2f, viewport.Height / 2f);
             Vector2 textureCenter = new Vector2(256.0f * yRatio, 256.0f * yRatio);
 
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
