@@ -198,7 +198,7 @@ namespace Swarm
 
         public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
         {
-            float currTime = (float)gameTime.ElapsedGameTime.Milliseconds / 100.0f;
+            float currTime = gameTime.ElapsedGameTime.Milliseconds / 100.0f;
 
             sliderPos.X += (menuPositions[currentFocus].X - sliderPos.X) * currTime;
             sliderPos.Y += (menuPositions[currentFocus].Y - sliderPos.Y) * currTime;
@@ -215,14 +215,14 @@ namespace Swarm
             // Volume changes apply immediately, so the new level is heard while still editing.
             if (lastMusicSetting != musicSetting)
             {
-                SwarmGame.scores.MusicLevel = (float)musicSetting / 9.0f;
+                SwarmGame.scores.MusicLevel = musicSetting / 9.0f;
                 FrameworkCore.SoundManager.SetVolume(SoundCategory.Music.ToString(), SwarmGame.scores.MusicLevel);
                 lastMusicSetting = musicSetting;
             }
 
             if (lastSfxSetting != sfxSetting)
             {
-                SwarmGame.scores.SFXLevel = (float)sfxSetting / 9.0f;
+                SwarmGame.scores.SFXLevel = sfxSetting / 9.0f;
                 FrameworkCore.SoundManager.SetVolume(SoundCategory.Effect.ToString(), SwarmGame.scores.SFXLevel);
                 // Plays a sample effect so the new effects volume can be heard.
                 GameSound.Play(SoundTrack.Sniper);
@@ -230,7 +230,7 @@ namespace Swarm
             }
             if (lastVoiceSetting != voicesSetting)
             {
-                SwarmGame.scores.VoiceLevel = (float)voicesSetting / 9.0f;
+                SwarmGame.scores.VoiceLevel = voicesSetting / 9.0f;
                 FrameworkCore.SoundManager.SetVolume(SoundCategory.Voices.ToString(), SwarmGame.scores.VoiceLevel);
                 lastVoiceSetting = voicesSetting;
             }
@@ -456,8 +456,8 @@ namespace Swarm
             base.OnSize(newRect);
             // Scale is relative to the 1920x1080 layout; for example, a 1280x720 area gives about
             // 0.667 on both axes.
-            scaleX = (float)newRect.Width / 1920.0f;
-            scaleY = (float)newRect.Height / 1080.0f;
+            scaleX = newRect.Width / 1920.0f;
+            scaleY = newRect.Height / 1080.0f;
         }
 
         public override void InitializeScreen()
