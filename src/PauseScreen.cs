@@ -216,8 +216,8 @@ namespace Swarm
         public override void OnSize(Rectangle newRect)
         {
             base.OnSize(newRect);
-            scaleX = ((float)newRect.Width / 1920f);
-            scaleY = ((float)newRect.Height / 1080f);
+            scaleX = (newRect.Width / 1920f);
+            scaleY = (newRect.Height / 1080f);
 
         }
         public override void InitializeScreen()
