@@ -162,12 +162,12 @@ namespace Swarm
             loadingSprite5.ScreenSize = new Vector2(newRect.Width, newRect.Height);
             loadingSprite6.ScreenSize = new Vector2(newRect.Width, newRect.Height);
 
-            loadingSprite1.Alpha = (byte)0;
-            loadingSprite2.Alpha = (byte)0;
-            loadingSprite3.Alpha = (byte)0;
-            loadingSprite4.Alpha = (byte)0;
-            loadingSprite5.Alpha = (byte)0;
-            loadingSprite6.Alpha = (byte)0;
+            loadingSprite1.Alpha = 0;
+            loadingSprite2.Alpha = 0;
+            loadingSprite3.Alpha = 0;
+            loadingSprite4.Alpha = 0;
+            loadingSprite5.Alpha = 0;
+            loadingSprite6.Alpha = 0;
         }
 
         public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
@@ -233,7 +233,7 @@ namespace Swarm
             }
             else
             {
-                elapsed += (float)gameTime.ElapsedGameTime.Milliseconds / 1000f;
+                elapsed += gameTime.ElapsedGameTime.Milliseconds / 1000f;
                 // Nothing fades until more than 3 seconds have passed in this stage. At 60 updates
                 // a second, a stage is about 3 s of holding plus 255 updates (roughly 4.25 s) of
                 // fading, so the seven stages take close to 51 seconds.
