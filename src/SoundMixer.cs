@@ -37,7 +37,7 @@ namespace Swarm
             {
                 return;
             }
-            elapsedTime += (float)gameTime.ElapsedGameTime.Milliseconds / 1000.0f;
+            elapsedTime += gameTime.ElapsedGameTime.Milliseconds / 1000.0f;
             if (!soundBGM.IsPlaying)
             {
                 if (elapsedTime > songLength)
