@@ -295,7 +295,7 @@ namespace Swarm
                 rotation += rotAngle * gameTime.ElapsedGameTime.Ticks/1000000;
                 if (rotateWeaponTo == 0)
                 {
-                    if (rotation >=6.2831855f)
+                    if (rotation >=MathHelper.TwoPi)
                     {
                         currentWeapon = rotateWeaponTo;
                         rotation = rotAngle * rotateWeaponTo;
