@@ -367,7 +367,7 @@ namespace Swarm
 
             Viewport viewport = FrameworkCore.ScreenManager.GraphicsDevice.Viewport;
             Rectangle rect = new Rectangle((viewport.Width - viewport.Height) / 2, 0,viewport.Height, viewport.Height);
-            Vector2 centerScreen = new Vector2((float)(viewport.Height/2+rect.X), (float)(viewport.Height/2));         // Ok, I just need the screen center.
+            Vector2 centerScreen = new Vector2(viewport.Height/2+rect.X, viewport.Height/2);         // Ok, I just need the screen center.
             Vector3 centerScreen3 = new Vector3(centerScreen, 0.0f);        // with the Z as well.
 
             spriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);      // This will draw the background of the Weapon Selector. It is a graphic of the HUD background.
@@ -384,7 +384,7 @@ namespace Swarm
             Microsoft.Xna.Framework.Color fontColor = new Microsoft.Xna.Framework.Color((byte)155, (byte)155, (byte)155, TransitionAlpha);
 
            //The draw to the screen when rotating, the wheel. Aligns into its own SpriteBatch begin..code.
-            Vector2 wheelCenter =  new Vector2((float)(SwarmGame.wheelTexture.Height/2) , (float)(SwarmGame.wheelTexture.Height/2));
+            Vector2 wheelCenter =  new Vector2(SwarmGame.wheelTexture.Height/2 , SwarmGame.wheelTexture.Height/2);
             Vector2 wheelSize = new Vector2(viewport.Height * 0.0011f, viewport.Height * 0.0011f);
 
             Matrix transformation = Matrix.CreateTranslation(-centerScreen3) * Matrix.CreateRotationZ(rotation) * Matrix.CreateTranslation(centerScreen3);
