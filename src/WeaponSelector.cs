@@ -418,9 +418,9 @@ namespace Swarm
         {
             Viewport viewport = FrameworkCore.ScreenManager.GraphicsDevice.Viewport;
             // calculates the distance from middle of screen for weapons on the wheel. The 0.305 scalar is used as we want to leave som egap for the fading in and out transitions in Weapon Selector.
-            int distanceFromCenter = (int)((viewport.Height*0.305f) * System.Math.Cos((rotAngle * pos) - (float)(Math.PI / 2)));
-            int distanceFromCenter2 = (int)((viewport.Height*0.305f) * System.Math.Sin((rotAngle * pos) - (float)(Math.PI / 2)));
-            return new Vector2(distanceFromCenter + (viewport.Width / 2), distanceFromCenter2 + (viewport.Height / 2));// Calculate the part of the wheel
+            int distanceFromCenterX = (int)((viewport.Height*0.305f) * System.Math.Cos((rotAngle * pos) - (float)(Math.PI / 2)));
+            int distanceFromCenterY = (int)((viewport.Height*0.305f) * System.Math.Sin((rotAngle * pos) - (float)(Math.PI / 2)));
+            return new Vector2(distanceFromCenterX + (viewport.Width / 2), distanceFromCenterY + (viewport.Height / 2));// Calculate the part of the wheel
         }// end CalcRectangle(pos)
 
         public override void OnSize(Rectangle newRect)
