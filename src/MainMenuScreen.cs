@@ -264,11 +264,11 @@ namespace Swarm
                 }
                 else
                 {
-                    float newX1 = ((float)gameTime.ElapsedGameTime.Milliseconds) / 50.0f;
+                    float moveToSpeed = gameTime.ElapsedGameTime.Milliseconds / 50.0f;
                     if (isTrialMode)
                     {
-                        sliderPos.X = sliderPos.X + (menuPositionsDemo[(int)currentMenuStateDemo].X - sliderPos.X) * newX1;
-                        sliderPos.Z = sliderPos.Z + (menuPositionsDemo[(int)currentMenuStateDemo].Z - sliderPos.Z) * newX1;
+                        sliderPos.X = sliderPos.X + (menuPositionsDemo[(int)currentMenuStateDemo].X - sliderPos.X) * moveToSpeed;
+                        sliderPos.Z = sliderPos.Z + (menuPositionsDemo[(int)currentMenuStateDemo].Z - sliderPos.Z) * moveToSpeed;
 
                         if (menuPositionsDemo[(int)currentMenuStateDemo].X - sliderPos.X >= -1.0f &&
                             menuPositionsDemo[(int)currentMenuStateDemo].X - sliderPos.X <= 1.0f)
@@ -278,8 +278,8 @@ namespace Swarm
                     }
                     else
                     {
-                        sliderPos.X = sliderPos.X + (menuPositions[(int)currentMenuState].X - sliderPos.X) * newX1;
-                        sliderPos.Z = sliderPos.Z + (menuPositions[(int)currentMenuState].Z - sliderPos.Z) * newX1;
+                        sliderPos.X = sliderPos.X + (menuPositions[(int)currentMenuState].X - sliderPos.X) * moveToSpeed;
+                        sliderPos.Z = sliderPos.Z + (menuPositions[(int)currentMenuState].Z - sliderPos.Z) * moveToSpeed;
 
                         if (menuPositions[(int)currentMenuState].X - sliderPos.X >= -1.0f &&
                             menuPositions[(int)currentMenuState].X - sliderPos.X <= 1.0f)
@@ -658,8 +658,8 @@ namespace Swarm
                     spriteMain.TextureResource.Height);
                 spriteObjMain.ScreenSize =
                     new Vector2(
-                        (float)newRect.Width,
-                        (float)newRect.Height);
+                        newRect.Width,
+                        newRect.Height);
             }
             if (spriteObjMainDemo != null)
             {
@@ -670,8 +670,8 @@ namespace Swarm
                     spriteMainDemo.TextureResource.Height);
                 spriteObjMainDemo.ScreenSize =
                     new Vector2(
-                        (float)newRect.Width,
-                        (float)newRect.Height);
+                        newRect.Width,
+                        newRect.Height);
             }
             if (spriteObjStart != null)
             {
@@ -682,8 +682,8 @@ namespace Swarm
                     spriteStart.TextureResource.Height);
                 spriteObjStart.ScreenSize =
                     new Vector2(
-                        (float)newRect.Width,
-                        (float)newRect.Height);
+                        newRect.Width,
+                        newRect.Height);
             }
 
             // Menu Sliders
