@@ -130,12 +130,12 @@ namespace Swarm
             loadingSprite4 = spriteBG4.AddSprite(0, "Loading screen4");
             loadingSprite5 = spriteBG5.AddSprite(0, "Loading screen5");
 
-            loadingSprite.ScreenSize  = new Vector2((float)FrameworkCore.ViewWidth, (float)FrameworkCore.ViewHeight);
-            loadingSprite1.ScreenSize = new Vector2((float)FrameworkCore.ViewWidth, (float)FrameworkCore.ViewHeight);
-            loadingSprite2.ScreenSize = new Vector2((float)FrameworkCore.ViewWidth, (float)FrameworkCore.ViewHeight);
-            loadingSprite3.ScreenSize = new Vector2((float)FrameworkCore.ViewWidth, (float)FrameworkCore.ViewHeight);
-            loadingSprite4.ScreenSize = new Vector2((float)FrameworkCore.ViewWidth, (float)FrameworkCore.ViewHeight);
-            loadingSprite5.ScreenSize = new Vector2((float)FrameworkCore.ViewWidth, (float)FrameworkCore.ViewHeight);
+            loadingSprite.ScreenSize  = new Vector2(FrameworkCore.ViewWidth, FrameworkCore.ViewHeight);
+            loadingSprite1.ScreenSize = new Vector2(FrameworkCore.ViewWidth, FrameworkCore.ViewHeight);
+            loadingSprite2.ScreenSize = new Vector2(FrameworkCore.ViewWidth, FrameworkCore.ViewHeight);
+            loadingSprite3.ScreenSize = new Vector2(FrameworkCore.ViewWidth, FrameworkCore.ViewHeight);
+            loadingSprite4.ScreenSize = new Vector2(FrameworkCore.ViewWidth, FrameworkCore.ViewHeight);
+            loadingSprite5.ScreenSize = new Vector2(FrameworkCore.ViewWidth, FrameworkCore.ViewHeight);
 
             spriteObjNowLoading = spriteLoadingText.AddSprite(0, "Loading text");
             spriteObjNowLoading.Alpha = 0;
@@ -188,20 +188,20 @@ namespace Swarm
         {
             base.OnSize(newRect);
 
-            float width = (float)1920;
-            float height = (float)1080;
+            float width = 1920;
+            float height = 1080;
 
-            Vector2 scale = new Vector2((float)newRect.Width / width, (float)newRect.Height / height);
+            Vector2 scale = new Vector2(newRect.Width / width, newRect.Height / height);
             float ratioPillars = 0.8f;
 
-            float logoRatio   = (float)newRect.Width / width;
+            float logoRatio   = newRect.Width / width;
 
-            loadingSprite.ScreenSize  = new Vector2((float)newRect.Width, (float)newRect.Height);
-            loadingSprite1.ScreenSize = new Vector2((float)newRect.Width, (float)newRect.Height);
-            loadingSprite2.ScreenSize = new Vector2((float)newRect.Width, (float)newRect.Height);
-            loadingSprite3.ScreenSize = new Vector2((float)newRect.Width, (float)newRect.Height);
-            loadingSprite4.ScreenSize = new Vector2((float)newRect.Width, (float)newRect.Height);
-            loadingSprite5.ScreenSize = new Vector2((float)newRect.Width, (float)newRect.Height);
+            loadingSprite.ScreenSize  = new Vector2(newRect.Width, newRect.Height);
+            loadingSprite1.ScreenSize = new Vector2(newRect.Width, newRect.Height);
+            loadingSprite2.ScreenSize = new Vector2(newRect.Width, newRect.Height);
+            loadingSprite3.ScreenSize = new Vector2(newRect.Width, newRect.Height);
+            loadingSprite4.ScreenSize = new Vector2(newRect.Width, newRect.Height);
+            loadingSprite5.ScreenSize = new Vector2(newRect.Width, newRect.Height);
 
             loadingSprite.Alpha = 0;
             loadingSprite1.Alpha = 255;
@@ -247,7 +247,7 @@ namespace Swarm
             }
             else
             {
-                elapsed += (float)(gameTime.ElapsedGameTime.Milliseconds / 1000.0f);
+                elapsed += gameTime.ElapsedGameTime.Milliseconds / 1000.0f;
                 if (elapsed > 5)
                 {
 
@@ -329,7 +329,7 @@ namespace Swarm
             }
             else if (currentProgress <= SwarmGame.LoadingProgressNextPercent)
             {
-                currentProgress += ((float)gameTime.ElapsedGameTime.Milliseconds / 70000.0f);
+                currentProgress += (gameTime.ElapsedGameTime.Milliseconds / 70000.0f);
             }
             
             if (!loadNextScreenGraphicsContent)
