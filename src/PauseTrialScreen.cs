@@ -181,7 +181,7 @@ namespace Swarm
         /// <param name="coveredByOtherScreen"></param>
         public override void Update(GameTime gameTime, bool otherScreenHasFocus, bool coveredByOtherScreen)
         {
-            float delta = ((float)(gameTime.ElapsedGameTime.Milliseconds) / 100.0f);
+            float delta = (gameTime.ElapsedGameTime.Milliseconds / 100.0f);
             sliderPos.X += ((menuPositions[currentFocus].X) - sliderPos.X) * delta;
             sliderPos.Y += ((menuPositions[currentFocus].Y) - sliderPos.Y) * delta;
             sliderPos.Z += ((menuPositions[currentFocus].Z) - sliderPos.Z) * delta;
@@ -191,7 +191,7 @@ namespace Swarm
                 (menuPositions[currentFocus].Y) - sliderPos.Y >= -1 &&
                 (menuPositions[currentFocus].Y) - sliderPos.Y <= 1)
             {
-                lastFocus = (int)currentFocus;
+                lastFocus = currentFocus;
             }
 
             base.Update(gameTime, otherScreenHasFocus, false);
@@ -266,7 +266,7 @@ namespace Swarm
             }
             else
             {
-                verticalEntryIndex = (int)currentFocus;
+                verticalEntryIndex = currentFocus;
                 for (int i = 0; i < InputCount; i++)
                 {
                     SetVerticalEntryIndex(i, verticalEntryIndex);
@@ -280,8 +280,8 @@ namespace Swarm
         {
             base.OnSize(newRect);
 
-            scaleX = (float)newRect.Width / 1920f;
-            scaleY = (float)newRect.Height / 1080f;
+            scaleX = newRect.Width / 1920f;
+            scaleY = newRect.Height / 1080f;
         }
 
         public override void InitializeScreen()
