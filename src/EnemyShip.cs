@@ -111,7 +111,7 @@ namespace Swarm
 
 			Vector2 orientation = Vector2.Zero;
 			// Works out to 0.008, so the thrust below is 0.008 × 24000 = 192.
-			float thrustFactor = (float)0.0008 * 10;
+			float thrustFactor = 0.0008f * 10;
 			if (SwarmGame.CurrentLevel >= 16)
 			{
 				// On these levels the physics below is skipped, so Velocity is left unchanged.

@@ -1204,11 +1204,11 @@ namespace Swarm
                 switch (entity.Type)
                 {
                     case UnitTypeId.Ant:
-                        entity.Rotation.Z = -((float)0.2 + (float)(entity.AnimationFrame + 2) / numAnimations * (MathHelper.Pi / 2));
+                        entity.Rotation.Z = -(0.2f + (float)(entity.AnimationFrame + 2) / numAnimations * (MathHelper.Pi / 2));
                         break;
 
                     case UnitTypeId.AlienFly:
-                        entity.Rotation.Z = -((float)0.2 + (float)(entity.AnimationFrame + 2) / numAnimations * (MathHelper.Pi / 2));
+                        entity.Rotation.Z = -(0.2f + (float)(entity.AnimationFrame + 2) / numAnimations * (MathHelper.Pi / 2));
                         break;
 
                     case UnitTypeId.Beetle:
@@ -1216,7 +1216,7 @@ namespace Swarm
                         break;
 
                     case UnitTypeId.ButterFly:
-                        entity.Rotation.Z = ((float)0.2 + (float)(entity.AnimationFrame + 2) / numAnimations * (MathHelper.Pi / 2));
+                        entity.Rotation.Z = (0.2f + (float)(entity.AnimationFrame + 2) / numAnimations * (MathHelper.Pi / 2));
                         break;
 
                     case UnitTypeId.Wasp:
